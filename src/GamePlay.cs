@@ -605,8 +605,8 @@ public class GamePlay : MonoBehaviour
 					if (countRange2 < 0) {
 						break;
 					}
-					int row = UnityEngine.Random.Range (r * Map.Instance.maxRow / 2, (c + 1) * (Map.Instance.maxRow / 2));
-					int col = UnityEngine.Random.Range (r * Map.Instance.maxCol / 2, (c + 1) * (Map.Instance.maxCol / 2));
+					int row = UnityEngine.Random.Range (r * Map.Instance.maxRow / 2, (r + 1) * (Map.Instance.maxRow / 2));
+					int col = UnityEngine.Random.Range (c * Map.Instance.maxCol / 2, (c + 1) * (Map.Instance.maxCol / 2));
 					Square select = Map.Instance.GetSquare (row, col);
 					if (select.CanRandomMove () && !randomSquare.Contains (select)) {
 						randomSquare.Add (select);

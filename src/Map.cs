@@ -1388,8 +1388,7 @@ public class Map : MonoBehaviour {
     }
 
     /// <summary>
-    /// The combines that hold the item are collected, but the loop below removes every other entry
-    /// of combines without regard to them.
+    /// The combines that hold the item are collected, then removed from combines.
     /// </summary>
     private void RemoveItemInList(List<Combine> combines, Item item) {
 
@@ -1399,8 +1398,8 @@ public class Map : MonoBehaviour {
                 findcombines.Add(combines[i]);
             }
         }
-        for (int i = 0; i < combines.Count; i++) {
-            combines.Remove(combines[i]);
+        for (int i = 0; i < findcombines.Count; i++) {
+            combines.Remove(findcombines[i]);
         }
     }
 

@@ -267,7 +267,7 @@ public class RiverPurchaseManager : Singleton<RiverPurchaseManager>, IStoreListe
     {
         if (m_Controller != null)
         {
-            Product product = m_Controller.products.WithID(HEART_UNLIMITED_ITEM_ID);
+            Product product = m_Controller.products.WithID(UNLIMITED_PACK_ITEM_NAME);
             if (product != null && product.hasReceipt)
             {
                 return true;

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public enum MissionObjType
+{
+    GameMission,
+    GoalMission,
+    FailMission,
+}
