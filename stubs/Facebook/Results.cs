@@ -1,0 +1,71 @@
+// Stand-in for the Facebook SDK's callback types (Facebook.Unity): delegates, result interfaces, AccessToken, HttpMethod, TryGetValue.
+using System.Collections.Generic;
+using Facebook.MiniJSON;
+
+namespace Facebook.Unity
+{
+    public delegate void InitDelegate();
+    public delegate void HideUnityDelegate(bool isUnityShown);
+    public delegate void FacebookDelegate<T>(T result) where T : IResult;
+
+    public enum HttpMethod { GET, POST, DELETE }
+
+    public interface IResult
+    {
+        /// <summary>Null on success.</summary>
+        string Error { get; }
+        IDictionary<string, object> ResultDictionary { get; }
+        string RawResult { get; }
+    }
+
+    public interface ILoginResult : IResult { }
+    public interface IGraphResult : IResult { }
+    public interface IAppRequestResult : IResult { }
+    public interface IShareResult : IResult { }
+    public interface IAppInviteResult : IResult { }
+
+    internal class Result : ILoginResult, IGraphResult, IAppRequestResult, IShareResult, IAppInviteResult
+    {
+        public string Error { get; private set; }
+        public IDictionary<string, object> ResultDictionary { get; private set; }
+        public string RawResult { get; private set; }
+
+        internal static Result Ok(IDictionary<string, object> dict)
+        {
+            return new Result { ResultDictionary = dict, RawResult = Json.Serialize(dict) };
+        }
+
+        internal static Result Fail(string error)
+        {
+            var dict = new Dictionary<string, object> { { "error", error } };
+            return new Result { Error = error, ResultDictionary = dict, RawResult = Json.Serialize(dict) };
+        }
+
+        public override string ToString() { return RawResult; }
+    }
+
+    public class AccessToken
+    {
+        public static AccessToken CurrentAccessToken { get; internal set; }
+        public string TokenString { get; private set; }
+        public string UserId { get; private set; }
+
+        internal AccessToken(string tokenString, string userId) { TokenString = tokenString; UserId = userId; }
+    }
+
+    public static class Utilities
+    {
+        /// <summary>True when the key is there and its value is a T.</summary>
+        public static bool TryGetValue<T>(this IDictionary<string, object> dictionary, string key, out T value)
+        {
+            object o;
+            if (dictionary.TryGetValue(key, out o) && o is T)
+            {
+                value = (T)o;
+                return true;
+            }
+            value = default(T);
+            return false;
+        }
+    }
+}

@@ -1,0 +1,15 @@
+// Stand-in for Google Play Games' client configuration (GooglePlayGames.BasicApi): a configuration made by its Builder.
+namespace GooglePlayGames.BasicApi
+{
+    public class PlayGamesClientConfiguration
+    {
+        public static readonly PlayGamesClientConfiguration DefaultConfiguration = new Builder().Build();
+
+        PlayGamesClientConfiguration() { }
+
+        public class Builder
+        {
+            public PlayGamesClientConfiguration Build() { return new PlayGamesClientConfiguration(); }
+        }
+    }
+}

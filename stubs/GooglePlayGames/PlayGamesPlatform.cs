@@ -1,0 +1,45 @@
+// Stand-in for Google Play Games' platform (GooglePlayGames): a sign-in stand-in keeping its configuration; UI calls print and are recorded.
+using System.Collections.Generic;
+using GooglePlayGames.BasicApi;
+using UnityStandIn;
+
+namespace GooglePlayGames
+{
+    public class PlayGamesPlatform
+    {
+        static PlayGamesPlatform instance;
+
+        /// <summary>Leaderboard ids whose UI was shown, for tests; cleared on reset.</summary>
+        public static readonly List<string> LeaderboardsShown = new List<string>();
+        public static bool Activated { get; private set; }
+
+        public PlayGamesClientConfiguration Configuration { get; private set; }
+
+        static PlayGamesPlatform() { Hooks.OnReset += () => { instance = null; Activated = false; LeaderboardsShown.Clear(); }; }
+
+        PlayGamesPlatform(PlayGamesClientConfiguration config) { Configuration = config; }
+
+        public static PlayGamesPlatform Instance
+        {
+            get { return instance ?? (instance = new PlayGamesPlatform(PlayGamesClientConfiguration.DefaultConfiguration)); }
+        }
+
+        public static void InitializeInstance(PlayGamesClientConfiguration config)
+        {
+            instance = new PlayGamesPlatform(config ?? PlayGamesClientConfiguration.DefaultConfiguration);
+        }
+
+        public static PlayGamesPlatform Activate()
+        {
+            Activated = true;
+            UnityEngine.Debug.Log("Play Games activated as the social platform");
+            return Instance;
+        }
+
+        public void ShowLeaderboardUI(string leaderboardId)
+        {
+            LeaderboardsShown.Add(leaderboardId);
+            UnityEngine.Debug.Log("Play Games leaderboard UI: " + leaderboardId);
+        }
+    }
+}

@@ -1,0 +1,97 @@
+// Stand-in for Unity's GameObject (UnityEngine): components, activation (Awake on first activation), lookups by name and tag.
+using System;
+using System.Collections.Generic;
+using UnityEngine.SceneManagement;
+using UnityStandIn;
+
+namespace UnityEngine
+{
+    public sealed class GameObject : Object
+    {
+        internal readonly List<Component> components = new List<Component>();
+        internal bool activeRaw = true;
+        internal SceneData sceneData;   // meaningful on root objects
+        readonly RectTransform rect;
+
+        public GameObject() : this("New Game Object") { }
+        public GameObject(string name)
+        {
+            this.name = name;
+            rect = new RectTransform { goRef = this };
+            components.Add(rect);
+            World.roots.Add(this);
+            sceneData = SceneLoader.Current;
+        }
+
+        public Transform transform => rect;
+        public GameObject gameObject => this;
+        public string tag { get; set; } = "Untagged";
+        public bool activeSelf => activeRaw;
+        public bool activeInHierarchy => !destroyed && activeRaw && (rect.parentT == null || rect.parentT.goRef.activeInHierarchy);
+        public Scene scene => new Scene(rect.root.goRef.sceneData);
+
+        public void SetActive(bool value)
+        {
+            if (activeRaw == value) return;
+            activeRaw = value;
+            if (value) World.AwakeTree(this);
+        }
+
+        public T GetComponent<T>()
+        {
+            foreach (var c in components) if (c is T t) return t;
+            return default;
+        }
+        public Component GetComponent(Type type) => components.Find(type.IsInstanceOfType);
+        public Component GetComponent(string type) => components.Find(c => c.GetType().Name == type || c.GetType().FullName == type);
+
+        // Self first, then children depth-first; only objects active in hierarchy.
+        public T GetComponentInChildren<T>()
+        {
+            if (!activeInHierarchy) return default;
+            T found = GetComponent<T>();
+            if (found != null) return found;
+            foreach (var child in rect.children)
+            {
+                found = child.goRef.GetComponentInChildren<T>();
+                if (found != null) return found;
+            }
+            return default;
+        }
+
+        public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
+        public Component AddComponent(Type type)
+        {
+            Component.pendingOwner = this;
+            Component c;
+            try { c = (Component)Activator.CreateInstance(type, true); }
+            finally { Component.pendingOwner = null; }
+            c.goRef = this;
+            components.Add(c);
+            if (c is MonoBehaviour mb && World.building == 0 && activeInHierarchy) World.Awake(mb);
+            return c;
+        }
+
+        // An active object of the loaded scenes (DontDestroyOnLoad ones too) by name, or by a path "a/b/c".
+        public static GameObject Find(string name)
+        {
+            string[] parts = name.Split('/');
+            bool rooted = name.StartsWith("/");
+            foreach (var go in Hooks.ActiveObjects())
+            {
+                Transform t = go.transform;
+                int i = parts.Length - 1;
+                while (i >= 0 && t != null && parts[i] != "" && t.name == parts[i]) { t = t.parent; i--; }
+                if (i < 0 || (parts[i] == "" && i == 0 && rooted && t == null)) return go;
+            }
+            return null;
+        }
+
+        public static GameObject[] FindGameObjectsWithTag(string tag)
+        {
+            var list = new List<GameObject>();
+            foreach (var go in Hooks.ActiveObjects()) if (go.tag == tag) list.Add(go);
+            return list.ToArray();
+        }
+    }
+}
