@@ -36,14 +36,6 @@ public static class LevelData
     public static List<CumberEventType> cumberEvent = new List<CumberEventType>();
 
     /// <summary>
-    /// Starts with level 1 so the map-editor test mode has a board before any level was loaded.
-    /// </summary>
-    static LevelData()
-    {
-        LoadDataFromLocalJSON(1);
-    }
-
-    /// <summary>
     /// The level file's text, or null when the level has none.
     /// </summary>
     public static string LoadLocaldata(int level)

@@ -282,6 +282,7 @@ public class Square
         {
             switch (squareType)
             {
+                case SquareType.empty:
                 case SquareType.none:
                     return false;
             }
