@@ -388,7 +388,7 @@ namespace Host
         /// <summary>One object's line: name and what its components show.</summary>
         public static string Describe(GameObject go)
         {
-            var sb = new StringBuilder(go.name);
+            var sb = new StringBuilder(Escape(go.name));
             Text text = go.GetComponent<Text>();
             if (text != null) sb.Append(" text=\"").Append(Escape(text.text)).Append('"');
             TextMeshProUGUI tmp = go.GetComponent<TextMeshProUGUI>();
@@ -412,7 +412,15 @@ namespace Host
 
         static string Escape(string s)
         {
-            return (s ?? "").Replace("\\", "\\\\").Replace("\n", "\\n").Replace("\"", "\\\"");
+            var sb = new StringBuilder();
+            foreach (char c in s ?? "")
+            {
+                if (c == '\n') sb.Append("\\n");
+                else if (c == '"' || c == '\\') sb.Append('\\').Append(c);
+                else if (char.IsControl(c)) sb.Append("\\u").Append(((int)c).ToString("x4"));
+                else sb.Append(c);
+            }
+            return sb.ToString();
         }
     }
 }

@@ -31,6 +31,8 @@ namespace Host
             var s3 = Ui.Root("FileFromS3DonwLoader", typeof(FileFromS3DonwLoader)).GetComponent<FileFromS3DonwLoader>();
             s3.attProperty = ContentProperty;
             s3.baseVersion = "1";
+            // Nothing in the game calls the downloader; it stays loaded so a caller can start a download from any scene.
+            UnityEngine.Object.DontDestroyOnLoad(s3.gameObject);
         }
 
         /// <summary>Scene 4: tips and a moving hand while the next scene loads.</summary>
