@@ -52,11 +52,11 @@ public class GameLoader : MonoBehaviour {
             }
         }
 
+        Singleton<RiverPurchaseManager>.Instance.Initialize();
         Singleton<TimeManager>.Instance.Init();
         Singleton<CognitoManager>.Instance.FacebookLoginToCognito();
 
         Singleton<SimpleNotification>.Instance.Init();
-        Singleton<RiverPurchaseManager>.Instance.Initialize();
         SceneManager.LoadScene(LoadingScreenManager.SceneTitle);
     }
 

@@ -74,7 +74,8 @@ public abstract class GameTest : IDisposable
     protected void ToTitle()
     {
         Boot();
-        Assert.True(Until(() => Find<TitleController>() != null && !Find<TitleController>().objWindowLoading.activeSelf));
+        Assert.True(Until(() => Find<TitleController>() != null && Singleton<CognitoManager>.Instance.IsSyncDone
+            && Singleton<JalsaVia>.Instance.IsGetVersionDone && !Find<TitleController>().objWindowLoading.activeSelf));
     }
 
     protected void ToMap()
