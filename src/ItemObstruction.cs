@@ -113,17 +113,17 @@ public class ItemObstruction : Item
     {
         int topLayer = blockObjects.Count - 1;
         // With layers left, the shown layer shrinks away and the next lower layer grows in. The
-        // layer is removed only when the tween ends, so a second hit before then sees the old
-        // count.
+        // layer leaves the list at once, so a second hit before the tween ends takes the next one.
         if (topLayer > 0)
         {
+            GameObject top = blockObjects[topLayer];
+            GameObject next = blockObjects[topLayer - 1];
+            blockObjects.RemoveAt(topLayer);
             itemObject.gameObject.transform.DOScale(Vector3.zero, time).OnComplete(() =>
             {
-                GameObject.Destroy(blockObjects[topLayer]);
-                blockObjects.RemoveAt(topLayer);
+                GameObject.Destroy(top);
 
-                // After RemoveAt, index topLayer - 1 is the new top layer.
-                itemObject.SetObjItem(blockObjects[topLayer - 1]);
+                itemObject.SetObjItem(next);
                 itemObject.gameObject.transform.DOScale(new Vector3((float)GamePlay.Instance.Scale_ItemX, (float)GamePlay.Instance.Scale_ItemY, 0f), time);
             });
         }
