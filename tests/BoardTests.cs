@@ -230,19 +230,22 @@ public class BoardTests : LevelTest
         Wait(3);
 
         Base();
-        Put(V, 0, 0, 0, 1, 0, 3, 0, 4, 1, 2, 5, 5, 7, 0);
-        Cmd("drag 1 2 down");
-        Assert.True(Until(() => Gp.particleList[(int)Map.ParticleStyle.explosion_5].activeSelf, 2));
-        Wait(3);
-        Assert.DoesNotContain(Pieces(), i => i.itemType == V);
-
-        Base();
         Put(V, 5, 4, 5, 5, 6, 6, 7, 6, 4, 6);
         score = Score;
         Cmd("drag 4 6 up");
         Assert.True(Until(() => Gp.particleList[(int)Map.ParticleStyle.explosion_3x3_1].activeSelf, 2));
         Assert.True(Until(() => Sq(5, 4).GetItem() == null, 2));
         Assert.Equal(Gp.bonusScoreCrossPuzzle + 5 * Gp.normalScore, Score - score);
+        Wait(3);
+
+        // A 5-run of one colour and a 3-run of another in the same swap: both are removed in that turn.
+        Base();
+        Put(V, 0, 2, 1, 2, 3, 2, 4, 2, 2, 3, 0, 4, 7, 0);
+        Put(ItemType.blue, 2, 2, 2, 4, 2, 5);
+        Cmd("drag 2 3 left");
+        Assert.True(Until(() => Gp.particleList[(int)Map.ParticleStyle.explosion_5].activeSelf, 2));
+        Wait(2);
+        Assert.DoesNotContain(Pieces(), i => i.itemType == V || i.itemType == ItemType.blue);
     }
 
     [Fact]
