@@ -21,8 +21,8 @@ namespace Host
 
         public static void Execute(string line, TextWriter output)
         {
-            string[] w = (line ?? "").Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
-            if (w.Length == 0 || w[0].StartsWith("#")) return;
+            string[] w = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+            if (w.Length == 0) return;
             try
             {
                 switch (w[0].ToLowerInvariant())
@@ -60,12 +60,7 @@ namespace Host
         static float Float(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
 
         /// <summary>Runs frames for that many seconds of game time (60 a second), stopping early once Application.Quit was called.</summary>
-        public static void Wait(float seconds)
-        {
-            int frames = (int)Math.Round(seconds * 60);
-            for (int i = 0; i < frames && !Player.QuitRequested; i++)
-                Player.Frame();
-        }
+        public static void Wait(float seconds) { Player.Run(seconds); }
 
         // ---- click / call / set ----
 
@@ -74,7 +69,7 @@ namespace Host
         {
             foreach (GameObject go in Objects(true).Where(g => g.name == name))
             {
-                Button b = ActiveButton(go) ?? ActiveButton(Child(go, "btn"));
+                Button b = ActiveButton(go) ?? ActiveButton(Ui.Go(go.transform, "btn"));
                 if (b == null) continue;
                 if (!b.interactable) { output.WriteLine(name + ": the button is not interactable"); return; }
                 b.onClick.Invoke();
@@ -86,73 +81,46 @@ namespace Host
         static Button ActiveButton(GameObject go)
         {
             if (go == null || !go.activeInHierarchy) return null;
-            Button b = go.GetComponent<Button>();
-            return b != null && b.enabled ? b : null;
-        }
-
-        static GameObject Child(GameObject go, string name)
-        {
-            Transform t = go.transform.FindChild(name);
-            return t != null ? t.gameObject : null;
+            return go.GetComponent<Button>();
         }
 
         /// <summary>Calls a public method of the component TYPE on an active object (loaded scene or DontDestroyOnLoad),
-        /// as a button wired in the inspector would; static methods of any type also work. Arguments are converted to the
-        /// parameter types: a GameObject (or component) by object name, numbers, bools, enums, strings. A returned
-        /// IEnumerator is started as a coroutine on that component; any other return value is printed.</summary>
+        /// as a button wired in the inspector would. Arguments are converted to the parameter types: a GameObject by object
+        /// name, ints, strings. A returned IEnumerator is started as a coroutine on that component; any other return value is printed.</summary>
         public static void Call(string typeName, string methodName, string[] args, TextWriter output)
         {
             Type type = FindType(typeName);
-            if (type == null) { output.WriteLine("error: no type " + typeName); return; }
-            Component target = typeof(Component).IsAssignableFrom(type) ? UnityEngine.Object.FindObjectOfType(type) as Component : null;
-            var flags = BindingFlags.Public | BindingFlags.Static | (target != null ? BindingFlags.Instance : 0);
-            foreach (MethodInfo m in type.GetMethods(flags).Where(m => m.Name == methodName && m.GetParameters().Length == args.Length))
+            var target = type == null ? null : UnityEngine.Object.FindObjectOfType(type) as MonoBehaviour;
+            if (target == null) { output.WriteLine("error: no active " + typeName + " in the loaded scene"); return; }
+            foreach (MethodInfo m in type.GetMethods().Where(m => m.Name == methodName && m.GetParameters().Length == args.Length))
             {
                 object[] values;
                 if (!ConvertAll(m.GetParameters(), args, out values)) continue;
-                object result = m.Invoke(m.IsStatic ? null : target, values);
-                if (result is IEnumerator routine && target is MonoBehaviour mb)
-                    mb.StartCoroutine(routine);
+                object result = m.Invoke(target, values);
+                if (result is IEnumerator routine)
+                    target.StartCoroutine(routine);
                 else if (m.ReturnType != typeof(void))
                     output.WriteLine(typeName + "." + methodName + " = " + Show(result));
                 return;
             }
-            if (typeof(Component).IsAssignableFrom(type) && target == null)
-                output.WriteLine("error: no active " + typeName + " in the loaded scene");
-            else
-                output.WriteLine("error: no " + typeName + "." + methodName + " taking " + args.Length + " argument(s) [" + string.Join(" ", args) + "]");
+            output.WriteLine("error: no " + typeName + "." + methodName + " taking " + args.Length + " argument(s) [" + string.Join(" ", args) + "]");
         }
 
-        /// <summary>Sets a public field or property: static ones on any type, else on the active component TYPE.</summary>
+        /// <summary>Sets a public static field of a game type.</summary>
         public static void Set(string typeAndField, string value, TextWriter output)
         {
             int dot = typeAndField.LastIndexOf('.');
-            if (dot <= 0) throw new ArgumentException("use TYPE.FIELD");
-            Type type = FindType(typeAndField.Substring(0, dot));
-            string name = typeAndField.Substring(dot + 1);
-            if (type == null) { output.WriteLine("error: no type " + typeAndField.Substring(0, dot)); return; }
-            var flags = BindingFlags.Public | BindingFlags.Static | BindingFlags.Instance;
-            FieldInfo f = type.GetField(name, flags);
-            PropertyInfo p = f == null ? type.GetProperty(name, flags) : null;
-            Type valueType = f != null ? f.FieldType : p != null && p.CanWrite ? p.PropertyType : null;
-            if (valueType == null) { output.WriteLine("error: no settable " + typeAndField); return; }
-            bool isStatic = f != null ? f.IsStatic : p.GetSetMethod().IsStatic;
-            object target = isStatic ? null : UnityEngine.Object.FindObjectOfType(type);
-            if (!isStatic && target == null) { output.WriteLine("error: no active " + type.Name); return; }
+            FieldInfo f = dot <= 0 ? null : FindType(typeAndField.Substring(0, dot))?.GetField(typeAndField.Substring(dot + 1), BindingFlags.Public | BindingFlags.Static);
             object v;
-            if (!ConvertArg(value, valueType, out v)) { output.WriteLine("error: cannot read '" + value + "' as " + valueType.Name); return; }
-            if (f != null) f.SetValue(target, v); else p.SetValue(target, v);
+            if (f == null) output.WriteLine("error: no static field " + typeAndField);
+            else if (!ConvertArg(value, f.FieldType, out v)) output.WriteLine("error: cannot read '" + value + "' as " + f.FieldType.Name);
+            else f.SetValue(null, v);
         }
 
-        /// <summary>A type by its name (or full name) from the game, the stand-ins and the host.</summary>
-        public static Type FindType(string name)
+        /// <summary>A type of the game by its name.</summary>
+        static Type FindType(string name)
         {
-            Assembly[] assemblies = { typeof(GamePlay).Assembly, typeof(GameObject).Assembly, typeof(Commands).Assembly };
-            foreach (Assembly a in assemblies)
-                foreach (Type t in a.GetTypes())
-                    if (t.Name == name || t.FullName == name)
-                        return t;
-            return null;
+            return typeof(GamePlay).Assembly.GetTypes().FirstOrDefault(t => t.Name == name);
         }
 
         static bool ConvertAll(ParameterInfo[] ps, string[] args, out object[] values)
@@ -169,38 +137,15 @@ namespace Host
             value = null;
             var inv = CultureInfo.InvariantCulture;
             if (t == typeof(GameObject)) { value = FindObject(arg); return value != null; }
-            if (typeof(Component).IsAssignableFrom(t))
-            {
-                GameObject go = FindObject(arg);
-                value = go != null ? go.GetComponent(t) : null;
-                return value != null;
-            }
             if (t == typeof(string)) { value = arg; return true; }
-            if (t.IsEnum)
-            {
-                try { value = Enum.Parse(t, arg, true); return true; } catch (ArgumentException) { return false; }
-            }
             if (t == typeof(int)) { int i; bool ok = int.TryParse(arg, NumberStyles.Integer, inv, out i); value = i; return ok; }
-            if (t == typeof(long)) { long l; bool ok = long.TryParse(arg, NumberStyles.Integer, inv, out l); value = l; return ok; }
-            if (t == typeof(float)) { float f; bool ok = float.TryParse(arg, NumberStyles.Float, inv, out f); value = f; return ok; }
-            if (t == typeof(double)) { double d; bool ok = double.TryParse(arg, NumberStyles.Float, inv, out d); value = d; return ok; }
             if (t == typeof(bool)) { bool b; bool ok = bool.TryParse(arg, out b); value = b; return ok; }
-            if (t == typeof(object))
-            {
-                int i;
-                GameObject go = FindObject(arg);
-                value = go != null ? go : int.TryParse(arg, NumberStyles.Integer, inv, out i) ? (object)i : arg;
-                return true;
-            }
             return false;
         }
 
         static string Show(object o)
         {
-            if (o == null) return "null";
-            if (o is string s) return s;
-            if (o is IEnumerable e) return "[" + string.Join(", ", e.Cast<object>().Select(Show)) + "]";
-            return Convert.ToString(o, CultureInfo.InvariantCulture);
+            return o == null ? "null" : Convert.ToString(o, CultureInfo.InvariantCulture);
         }
 
         // ---- objects ----
@@ -213,7 +158,7 @@ namespace Host
             while (queue.Count > 0)
             {
                 GameObject go = queue.Dequeue();
-                if (go == null || (activeOnly && !go.activeSelf)) continue;
+                if (activeOnly && !go.activeSelf) continue;
                 yield return go;
                 for (int i = 0; i < go.transform.childCount; i++)
                     queue.Enqueue(go.transform.GetChild(i).gameObject);
@@ -223,7 +168,7 @@ namespace Host
         /// <summary>The root objects (the stand-in keeps them for every loaded scene and DontDestroyOnLoad).</summary>
         public static GameObject[] Roots()
         {
-            return World.roots.Where(g => g != null).ToArray();
+            return World.roots.ToArray();
         }
 
         /// <summary>The object named name: the shallowest active one, else the shallowest inactive one.</summary>
@@ -238,13 +183,10 @@ namespace Host
         /// container, through the game's camera. Row 0 is the bottom row.</summary>
         public static Vector2 SquareScreenPos(int row, int col)
         {
-            if (GamePlay.Instance == null || Map.Instance == null) throw new InvalidOperationException("no board");
             Square sq = Map.Instance.GetSquare(row, col);
-            if (sq == null) throw new ArgumentOutOfRangeException("row/col", "no square " + row + " " + col);
             Transform items = GamePlay.Instance.prefab_items;
             Vector3 world = items.position + Vector3.Scale(items.lossyScale, sq.Position);
-            Vector3 screen = GamePlay.Instance.mainCamera.WorldToScreenPoint(world);
-            return new Vector2(screen.x, screen.y);
+            return GamePlay.Instance.mainCamera.WorldToScreenPoint(world);
         }
 
         /// <summary>Mouse down on the square's piece, then up, one frame each, then a few frames.</summary>
@@ -255,7 +197,7 @@ namespace Host
             Player.Frame();
             Player.MouseUp(p);
             Player.Frame();
-            Frames(3);
+            Player.Run(3 / 60f);
         }
 
         /// <summary>Mouse down on the square, next frame a move one square toward dir (left, right, up = row+1, down),
@@ -281,13 +223,7 @@ namespace Host
             Player.Frame();
             Player.MouseUp(to);
             Player.Frame();
-            Frames(3);
-        }
-
-        static void Frames(int n)
-        {
-            for (int i = 0; i < n && !Player.QuitRequested; i++)
-                Player.Frame();
+            Player.Run(3 / 60f);
         }
 
         // ---- board ----
@@ -300,20 +236,13 @@ namespace Host
             if (GamePlay.Instance == null || Map.Instance == null) return "no board\n";
             Map map = Map.Instance;
             var sb = new StringBuilder();
-            try
+            sb.Append("level ").Append(GamePlay.Instance.currentLevel).Append(' ').Append(map.maxCol).Append('x').Append(map.maxRow).Append('\n');
+            for (int row = map.maxRow - 1; row >= 0; row--)
             {
-                sb.Append("level ").Append(GamePlay.Instance.currentLevel).Append(' ').Append(map.maxCol).Append('x').Append(map.maxRow).Append('\n');
-                for (int row = map.maxRow - 1; row >= 0; row--)
-                {
-                    var tokens = new string[map.maxCol];
-                    for (int col = 0; col < map.maxCol; col++)
-                        tokens[col] = Token(map.GetSquare(row, col));
-                    sb.Append(string.Join(" ", tokens)).Append('\n');
-                }
-            }
-            catch (ArgumentOutOfRangeException)
-            {
-                return "no board\n";
+                var tokens = new string[map.maxCol];
+                for (int col = 0; col < map.maxCol; col++)
+                    tokens[col] = Token(map.GetSquare(row, col));
+                sb.Append(string.Join(" ", tokens)).Append('\n');
             }
             sb.Append("moves ").Append(GamePlay.Instance.LimitMoves).Append('\n');
             MissionManager missions = GamePlay.Instance.missionManager;
@@ -357,7 +286,7 @@ namespace Host
 
         /// <summary>The active object tree from the object NAME (or from every root), two spaces a level, each object
         /// with its Text/TMP text, sprite, Toggle, Slider, Button and Animator parameters.</summary>
-        public static string Dump(string name = null)
+        public static string Dump(string name)
         {
             var sb = new StringBuilder();
             if (name == null)

@@ -81,7 +81,6 @@ namespace Host
             gp.FPS = 60;
             gp.neighborPointProbability = 30;
             gp.maxPointPerItem = 3;
-            gp.bBlockTest = false;
         }
 
         static string PieceName(int type)
@@ -104,7 +103,6 @@ namespace Host
             Transform top = Ui.At(Ui.Child(canvas, "top"), 0, 780).transform;
             Ui.Child(top, "top_info_mission");
             ui.imgGuage = Ui.Size(Ui.At(Ui.Child(top, "guage/imgGuage:Image"), 0, -120), 0, 30).GetComponent<Image>();
-            gp.MissionStar = new GameObject[3];
             for (int i = 0; i < 3; i++)
                 gp.MissionStar[i] = Ui.At(Ui.Child(top, "guage/star" + (i + 1) + ":Image,off"), -160 + 107 * (i + 1), -120);
             gp.MissionStarFill = Ui.Child(top, "guage/star_fill:Image");

@@ -22,8 +22,6 @@ namespace Host
             var sc = managers.AddComponent<SelectController>();
             var fm = managers.AddComponent<FBFriendManager>();
             sc.mainCamera = cam;
-            sc.selectState = SelectState.Select;
-            sc.animationSpeed = 1;
 
             BuildMap(canvas, sc);
             BuildBars(canvas, sc);
@@ -131,7 +129,7 @@ namespace Host
             Scenes.CloseButton(sc.objWindowMoregames);
 
             sc.objWindowInvite = Ui.Window("window_invite", windows, "toggleSelectAll:Toggle", "scroll/contents", "bnt_invite:Button");
-            fm.objInviteContentsParent = Ui.Find(sc.objWindowInvite.transform, "scroll/contents");
+            fm.objInviteContentsParent = sc.objWindowInvite.transform.Find("scroll/contents");
             Ui.OnClick(sc.objWindowInvite.transform, "bnt_invite", fm.SendInvite);
             Scenes.CloseButton(sc.objWindowInvite);
 
@@ -145,7 +143,7 @@ namespace Host
             Scenes.CloseButton(sc.objWindowStarterPack);
 
             sc.objWindowAchievements = Ui.Window("window_achievements", windows, "scrollrect/contents");
-            Transform list = Ui.Find(sc.objWindowAchievements.transform, "scrollrect/contents");
+            Transform list = sc.objWindowAchievements.transform.Find("scrollrect/contents");
             foreach (string name in Enum.GetNames(typeof(AchievementType)))
             {
                 GameObject entry = Ui.Child(list, name);

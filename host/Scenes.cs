@@ -1,7 +1,5 @@
 // The five scenes by build index, registered with the stand-in player; the loader and loading scenes, and the parts title, map and game share.
-using System;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityStandIn;
 
@@ -54,7 +52,6 @@ namespace Host
             lm.fadeOverlay = fade.GetComponent<Image>();
             lm.waitOnLoadEnd = 1f;
             lm.fadeDuration = 0.3f;
-            lm.loadSceneMode = LoadSceneMode.Single;
             lm.loadThreadPriority = UnityEngine.ThreadPriority.Normal;
         }
 

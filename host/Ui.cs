@@ -40,8 +40,7 @@ namespace Host
         public static GameObject Make(string name, Transform parent, params Type[] components)
         {
             var go = new GameObject(name);
-            if (parent != null)
-                go.transform.SetParent(parent);
+            go.transform.SetParent(parent);
             go.transform.localPosition = Vector3.zero;
             go.transform.localScale = Vector3.one;
             Add(go, components);
@@ -111,26 +110,15 @@ namespace Host
         }
 
         /// <summary>The object at a "a/b/c" path under root (null when missing).</summary>
-        public static Transform Find(Transform root, string path)
-        {
-            Transform t = root;
-            foreach (string part in path.Split('/'))
-            {
-                if (t == null) return null;
-                t = t.FindChild(part);
-            }
-            return t;
-        }
-
         public static GameObject Go(Transform root, string path)
         {
-            Transform t = Find(root, path);
+            Transform t = root.Find(path);
             return t != null ? t.gameObject : null;
         }
 
         public static T Get<T>(Transform root, string path) where T : Component
         {
-            Transform t = Find(root, path);
+            Transform t = root.Find(path);
             return t != null ? t.GetComponent<T>() : null;
         }
 
@@ -169,7 +157,7 @@ namespace Host
 
         public static Sprite[] Sprites(params string[] names)
         {
-            return Array.ConvertAll(names, n => n == null ? null : Sprite(n));
+            return Array.ConvertAll(names, Sprite);
         }
     }
 }

@@ -7,15 +7,16 @@ namespace DG.Tweening
 {
     public enum Ease
     {
-        Unset, Linear, InSine, OutSine, InOutSine, InQuad, OutQuad, InOutQuad, InCubic, OutCubic, InOutCubic,
+        // 1..31: the game casts random numbers in that range to Ease.
+        Linear = 1, InSine, OutSine, InOutSine, InQuad, OutQuad, InOutQuad, InCubic, OutCubic, InOutCubic,
         InQuart, OutQuart, InOutQuart, InQuint, OutQuint, InOutQuint, InExpo, OutExpo, InOutExpo,
         InCirc, OutCirc, InOutCirc, InElastic, OutElastic, InOutElastic, InBack, OutBack, InOutBack,
-        InBounce, OutBounce, InOutBounce, Flash, InFlash, OutFlash, InOutFlash
+        InBounce, OutBounce, InOutBounce
     }
 
-    public enum PathType { Linear, CatmullRom }
-    public enum PathMode { Ignore, Full3D, TopDown2D, Sidescroller2D }
-    public enum LogBehaviour { Default, Verbose, ErrorsOnly }
+    public enum PathType { Linear }
+    public enum PathMode { Full3D = 1 }
+    public enum LogBehaviour { }
 
     public delegate void TweenCallback();
     public delegate T DOGetter<out T>();
@@ -34,26 +35,15 @@ namespace DG.Tweening
         }
 
         public static Sequence Sequence() { return new Sequence(); }
-
-        /// <summary>Tweens running on their own (not nested in a sequence), not yet finished or killed.</summary>
-        public static int TotalPlayingTweens() { return TweenManager.Count(); }
     }
 
     public abstract class Tween
     {
-        internal float duration, overshoot, elapsed;
+        internal float duration, elapsed;
         internal Ease ease = Ease.OutQuad;
         internal int loops = 1;
         internal TweenCallback onComplete;
         internal bool started, killed, nested, completeFired;
-
-        /// <summary>Stops the tween; with complete = true it first jumps to the end and fires OnComplete.</summary>
-        public void Kill(bool complete = false)
-        {
-            if (killed) return;
-            killed = true;
-            if (complete) { Goto(FullDuration); FireComplete(); }
-        }
 
         internal float FullDuration { get { return loops < 0 ? float.PositiveInfinity : duration * loops; } }
 
@@ -109,7 +99,7 @@ namespace DG.Tweening
         internal override void Apply(float p) { apply(p); }
         internal override bool TargetGone()
         {
-            return (object)target != null && (target == null || target.gameObject == null);
+            return (object)target != null && target == null;
         }
     }
 
@@ -130,7 +120,6 @@ namespace DG.Tweening
         Sequence Insert(float at, Tween t)
         {
             t.nested = true;
-            if (t.loops < 0) t.loops = 1;
             items.Add(t); starts.Add(at);
             lastStart = at;
             duration = Math.Max(duration, at + t.FullDuration);
@@ -145,7 +134,7 @@ namespace DG.Tweening
             for (int i = 0; i < items.Count; i++)
             {
                 Tween t = items[i];
-                if (t.killed || (!t.started && time < starts[i])) continue;
+                if (!t.started && time < starts[i]) continue;
                 float local = Math.Min(Math.Max(time - starts[i], 0f), t.FullDuration);
                 t.Goto(local);
                 if (local >= t.FullDuration) t.FireComplete();
@@ -167,23 +156,10 @@ namespace DG.Tweening
         static TweenManager()
         {
             UnityStandIn.Hooks.OnFrame += Update;
-            UnityStandIn.Hooks.OnReset += Clear;
+            UnityStandIn.Hooks.OnReset += () => tweens.Clear();
         }
 
         internal static void Add(Tween t) { tweens.Add(t); }
-
-        internal static void Clear()
-        {
-            foreach (Tween t in tweens) t.killed = true;
-            tweens.Clear();
-        }
-
-        internal static int Count()
-        {
-            int n = 0;
-            foreach (Tween t in tweens) if (!t.killed && !t.nested) n++;
-            return n;
-        }
 
         static void Update()
         {
@@ -196,9 +172,10 @@ namespace DG.Tweening
 
     public static class TweenSettingsExtensions
     {
-        public static T SetEase<T>(this T t, Ease ease) where T : Tween { t.ease = ease; return t; }
-        public static T SetEase<T>(this T t, Ease ease, float overshoot) where T : Tween { t.ease = ease; t.overshoot = overshoot; return t; }
-        public static T SetLoops<T>(this T t, int loops) where T : Tween { t.loops = loops < 0 ? -1 : Math.Max(loops, 1); return t; }
+        // The ease is kept but not applied (interpolation is linear), so overshoot has nothing to act on.
+        public static T SetEase<T>(this T t, Ease ease, float overshoot = 0) where T : Tween { t.ease = ease; return t; }
+        /// <summary>-1: loops for ever.</summary>
+        public static T SetLoops<T>(this T t, int loops) where T : Tween { t.loops = loops; return t; }
         public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween { t.onComplete = action; return t; }
     }
 }

@@ -39,24 +39,14 @@ namespace Facebook.Unity
 
         public static void ActivateApp() { Print("FB: app activated"); }
 
-        /// <summary>Logs in the local user named by the setting FB_USER (default "player"); needs Init first.</summary>
+        /// <summary>Logs in the local user named by the setting FB_USER (default "player").</summary>
         public static void LogInWithReadPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null)
         {
-            Result result;
-            if (!IsInitialized) result = NotInitialized("login");
-            else
-            {
-                string user = UnityStandIn.Settings.Get("FB_USER", "player");
-                AccessToken.CurrentAccessToken = new AccessToken("token-" + user, user);
-                Print("FB: logged in as " + user);
-                result = Result.Ok(new Dictionary<string, object>
-                {
-                    { "access_token", AccessToken.CurrentAccessToken.TokenString },
-                    { "user_id", user },
-                    { "permissions", permissions == null ? new List<object>() : permissions.Cast<object>().ToList() }
-                });
-            }
-            if (callback != null) callback(result);
+            string user = UnityStandIn.Settings.Get("FB_USER", "player");
+            AccessToken.CurrentAccessToken = new AccessToken("token-" + user, user);
+            Print("FB: logged in as " + user);
+            if (callback != null)
+                callback(Result.Ok(new Dictionary<string, object> { { "access_token", AccessToken.CurrentAccessToken.TokenString }, { "user_id", user } }));
         }
 
         public static void LogOut()
@@ -78,26 +68,23 @@ namespace Facebook.Unity
         /// <summary>Logged as the app event fb_mobile_purchase with the amount as valueToSum and the currency as fb_currency.</summary>
         public static void LogPurchase(float amount, string currency = null, Dictionary<string, object> parameters = null)
         {
-            var all = new Dictionary<string, object> { { "fb_currency", currency ?? "USD" } };
+            var all = new Dictionary<string, object> { { "fb_currency", currency } };
             if (parameters != null) foreach (var kv in parameters) all[kv.Key] = kv.Value;
             LogAppEvent("fb_mobile_purchase", amount, all);
         }
 
-        /// <summary>Graph API: "/me/invitable_friends…" answers from the JSON file named by FB_FRIENDS_FILE
-        /// (none or missing: {"data": []}); needs a logged-in user.</summary>
-        public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback = null, IDictionary<string, string> formData = null)
+        /// <summary>Graph API, for the one query the game makes ("/me/invitable_friends…"): answers from the JSON file
+        /// named by FB_FRIENDS_FILE (none or missing: {"data": []}); needs a logged-in user.</summary>
+        public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback = null)
         {
             Result result;
-            string path = query.Split('?')[0].Trim('/');
             if (!IsLoggedIn) result = Result.Fail("An active access token must be used to query information about the current user.");
-            else if (method == HttpMethod.GET && path == "me/invitable_friends")
+            else
             {
                 string file = UnityStandIn.Settings.Get("FB_FRIENDS_FILE", null);
                 string text = string.IsNullOrEmpty(file) || !File.Exists(file) ? "{\"data\": []}" : File.ReadAllText(file);
-                var dict = Json.Deserialize(text) as Dictionary<string, object>;
-                result = dict == null ? Result.Fail("Friends file " + file + " is not a JSON object") : Result.Ok(dict);
+                result = Result.Ok((Dictionary<string, object>)Json.Deserialize(text));
             }
-            else result = Result.Fail("Unsupported Graph request: " + method + " " + query);
             Print("FB API " + method + " " + query + (result.Error == null ? "" : ": " + result.Error));
             if (callback != null) callback(result);
         }
@@ -106,67 +93,37 @@ namespace Facebook.Unity
             IEnumerable<string> excludeIds = null, int? maxRecipients = null, string data = "", string title = "",
             FacebookDelegate<IAppRequestResult> callback = null)
         {
-            Result result;
-            if (!IsInitialized) result = NotInitialized("app request");
-            else
-            {
-                var ids = to == null ? new List<string>() : to.ToList();
-                AppRequests.Add(ids);
-                Print("FB app request: \"" + message + "\" to " + ids.Count + " [" + string.Join(",", ids) + "]");
-                result = Result.Ok(new Dictionary<string, object>
-                {
-                    { "request", "request_" + AppRequests.Count }, { "to", ids.Cast<object>().ToList() }
-                });
-            }
-            if (callback != null) callback(result);
+            var ids = to.ToList();
+            AppRequests.Add(ids);
+            Print("FB app request: \"" + message + "\" to " + ids.Count + " [" + string.Join(",", ids) + "]");
+            if (callback != null)
+                callback(Result.Ok(new Dictionary<string, object> { { "request", "request_" + AppRequests.Count } }));
         }
 
         public static void FeedShare(string toId = "", Uri link = null, string linkName = "", string linkCaption = "", string linkDescription = "",
             Uri picture = null, string mediaSource = "", FacebookDelegate<IShareResult> callback = null)
         {
-            Result result;
-            if (!IsInitialized) result = NotInitialized("feed share");
-            else
+            var share = new Dictionary<string, string>
             {
-                var share = new Dictionary<string, string>
-                {
-                    { "toId", toId }, { "link", link == null ? null : link.ToString() }, { "linkName", linkName },
-                    { "linkCaption", linkCaption }, { "linkDescription", linkDescription },
-                    { "picture", picture == null ? null : picture.ToString() }, { "mediaSource", mediaSource }
-                };
-                FeedShares.Add(share);
-                Print("FB feed share: " + string.Join(", ", share.Select(kv => kv.Key + "=" + kv.Value)));
-                string user = IsLoggedIn ? AccessToken.CurrentAccessToken.UserId : "guest";
-                result = Result.Ok(new Dictionary<string, object> { { "postId", user + "_" + FeedShares.Count } });
-            }
-            if (callback != null) callback(result);
+                { "toId", toId }, { "link", link?.ToString() }, { "linkName", linkName },
+                { "linkCaption", linkCaption }, { "linkDescription", linkDescription },
+                { "picture", picture?.ToString() }, { "mediaSource", mediaSource }
+            };
+            FeedShares.Add(share);
+            Print("FB feed share: " + string.Join(", ", share.Select(kv => kv.Key + "=" + kv.Value)));
+            string user = IsLoggedIn ? AccessToken.CurrentAccessToken.UserId : "guest";
+            if (callback != null) callback(Result.Ok(new Dictionary<string, object> { { "postId", user + "_" + FeedShares.Count } }));
         }
 
         public static class Mobile
         {
             public static void AppInvite(Uri appLinkUrl, Uri previewImageUrl = null, FacebookDelegate<IAppInviteResult> callback = null)
             {
-                Result result;
-                if (!IsInitialized) result = NotInitialized("app invite");
-                else
-                {
-                    var invite = new Dictionary<string, string>
-                    {
-                        { "appLinkUrl", appLinkUrl == null ? null : appLinkUrl.ToString() },
-                        { "previewImageUrl", previewImageUrl == null ? null : previewImageUrl.ToString() }
-                    };
-                    AppInvites.Add(invite);
-                    Print("FB app invite: " + invite["appLinkUrl"] + " " + invite["previewImageUrl"]);
-                    result = Result.Ok(new Dictionary<string, object> { { "didComplete", true } });
-                }
-                if (callback != null) callback(result);
+                var invite = new Dictionary<string, string> { { "appLinkUrl", appLinkUrl.ToString() }, { "previewImageUrl", previewImageUrl?.ToString() } };
+                AppInvites.Add(invite);
+                Print("FB app invite: " + invite["appLinkUrl"] + " " + invite["previewImageUrl"]);
+                if (callback != null) callback(Result.Ok(new Dictionary<string, object> { { "didComplete", true } }));
             }
-        }
-
-        static Result NotInitialized(string what)
-        {
-            Print("FB " + what + " failed: FB.Init has not been called");
-            return Result.Fail("FB.Init has not been called");
         }
 
         static void Print(string line) { Console.WriteLine(line); }

@@ -70,15 +70,8 @@ namespace Facebook.MiniJSON
                 foreach (object item in list) Write(w, item);
                 w.WriteEndArray();
             }
-            else if (v is double || v is float)
-            {
-                double d = Convert.ToDouble(v, CultureInfo.InvariantCulture);
-                if (double.IsNaN(d) || double.IsInfinity(d)) w.WriteStringValue(d.ToString(CultureInfo.InvariantCulture));
-                else if (v is float f) w.WriteNumberValue(f);
-                else w.WriteNumberValue(d);
-            }
-            else if (v is decimal m) w.WriteNumberValue(m);
-            else if (v is ulong ul) w.WriteNumberValue(ul);
+            else if (v is float f) w.WriteNumberValue(f);
+            else if (v is double d) w.WriteNumberValue(d);
             else if (v is sbyte || v is byte || v is short || v is ushort || v is int || v is uint || v is long)
                 w.WriteNumberValue(Convert.ToInt64(v, CultureInfo.InvariantCulture));
             else w.WriteStringValue(Convert.ToString(v, CultureInfo.InvariantCulture));

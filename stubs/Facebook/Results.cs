@@ -8,14 +8,13 @@ namespace Facebook.Unity
     public delegate void HideUnityDelegate(bool isUnityShown);
     public delegate void FacebookDelegate<T>(T result) where T : IResult;
 
-    public enum HttpMethod { GET, POST, DELETE }
+    public enum HttpMethod { GET }
 
     public interface IResult
     {
         /// <summary>Null on success.</summary>
         string Error { get; }
         IDictionary<string, object> ResultDictionary { get; }
-        string RawResult { get; }
     }
 
     public interface ILoginResult : IResult { }
@@ -28,20 +27,13 @@ namespace Facebook.Unity
     {
         public string Error { get; private set; }
         public IDictionary<string, object> ResultDictionary { get; private set; }
-        public string RawResult { get; private set; }
 
-        internal static Result Ok(IDictionary<string, object> dict)
-        {
-            return new Result { ResultDictionary = dict, RawResult = Json.Serialize(dict) };
-        }
+        internal static Result Ok(IDictionary<string, object> dict) { return new Result { ResultDictionary = dict }; }
 
-        internal static Result Fail(string error)
-        {
-            var dict = new Dictionary<string, object> { { "error", error } };
-            return new Result { Error = error, ResultDictionary = dict, RawResult = Json.Serialize(dict) };
-        }
+        internal static Result Fail(string error) { return new Result { Error = error }; }
 
-        public override string ToString() { return RawResult; }
+        // The result as JSON text (the SDK's raw result).
+        public override string ToString() { return Json.Serialize(ResultDictionary); }
     }
 
     public class AccessToken

@@ -13,14 +13,10 @@ namespace GoogleMobileAds.Api
 
     public class AdSize
     {
-        public static readonly AdSize Banner = new AdSize(320, 50);
-        public static readonly AdSize SmartBanner = new AdSize(-1, -2);
+        public static readonly AdSize SmartBanner = new AdSize();
 
-        public int Width { get; private set; }
-        public int Height { get; private set; }
-
-        public AdSize(int width, int height) { Width = width; Height = height; }
+        AdSize() { }
     }
 
-    public enum AdPosition { Top, Bottom, TopLeft, TopRight, BottomLeft, BottomRight, Center }
+    public enum AdPosition { Bottom = 1 }
 }

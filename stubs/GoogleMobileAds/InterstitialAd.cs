@@ -13,22 +13,18 @@ namespace GoogleMobileAds.Api
         public event EventHandler<EventArgs> OnAdClosed;
         public event EventHandler<EventArgs> OnAdLeavingApplication;
 
-        public string AdUnitId { get; private set; }
-        public bool IsDestroyed { get; private set; }
-        bool loaded, loading, showing;
+        bool loaded, showing, destroyed;
 
         static InterstitialAd() { Hooks.OnReset += () => ShownCount = 0; }
 
-        public InterstitialAd(string adUnitId) { AdUnitId = adUnitId; }
+        public InterstitialAd(string adUnitId) { }
 
         public void LoadAd(AdRequest request)
         {
-            if (IsDestroyed || loading) return;
-            loading = true;
+            if (destroyed) return;
             Hooks.NextFrame(() =>
             {
-                loading = false;
-                if (IsDestroyed) return;
+                if (destroyed) return;
                 loaded = true;
                 OnAdLoaded?.Invoke(this, EventArgs.Empty);
             });
@@ -39,7 +35,7 @@ namespace GoogleMobileAds.Api
         /// <summary>Shows a loaded ad; the player closes it on the next frame. An ad shows once, then needs a new load.</summary>
         public void Show()
         {
-            if (IsDestroyed || !loaded)
+            if (destroyed || !loaded)
             {
                 UnityEngine.Debug.Log("Interstitial not ready");
                 return;
@@ -55,16 +51,10 @@ namespace GoogleMobileAds.Api
             });
         }
 
-        /// <summary>The player taps the showing ad and leaves the app.</summary>
-        public void Click()
-        {
-            if (showing) OnAdLeavingApplication?.Invoke(this, EventArgs.Empty);
-        }
-
         public void Destroy()
         {
-            if (IsDestroyed) return;
-            IsDestroyed = true; loaded = false; showing = false;
+            if (destroyed) return;
+            destroyed = true; loaded = false; showing = false;
             UnityEngine.Debug.Log("Interstitial destroyed");
         }
     }

@@ -3,8 +3,6 @@ namespace GooglePlayGames.BasicApi
 {
     public class PlayGamesClientConfiguration
     {
-        public static readonly PlayGamesClientConfiguration DefaultConfiguration = new Builder().Build();
-
         PlayGamesClientConfiguration() { }
 
         public class Builder

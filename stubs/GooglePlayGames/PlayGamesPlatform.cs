@@ -1,4 +1,4 @@
-// Stand-in for Google Play Games' platform (GooglePlayGames): a sign-in stand-in keeping its configuration; UI calls print and are recorded.
+// Stand-in for Google Play Games' platform (GooglePlayGames): a sign-in stand-in; UI calls print and are recorded.
 using System.Collections.Generic;
 using GooglePlayGames.BasicApi;
 using UnityStandIn;
@@ -11,27 +11,23 @@ namespace GooglePlayGames
 
         /// <summary>Leaderboard ids whose UI was shown, for tests; cleared on reset.</summary>
         public static readonly List<string> LeaderboardsShown = new List<string>();
-        public static bool Activated { get; private set; }
 
-        public PlayGamesClientConfiguration Configuration { get; private set; }
+        static PlayGamesPlatform() { Hooks.OnReset += () => { instance = null; LeaderboardsShown.Clear(); }; }
 
-        static PlayGamesPlatform() { Hooks.OnReset += () => { instance = null; Activated = false; LeaderboardsShown.Clear(); }; }
-
-        PlayGamesPlatform(PlayGamesClientConfiguration config) { Configuration = config; }
+        PlayGamesPlatform() { }
 
         public static PlayGamesPlatform Instance
         {
-            get { return instance ?? (instance = new PlayGamesPlatform(PlayGamesClientConfiguration.DefaultConfiguration)); }
+            get { return instance ?? (instance = new PlayGamesPlatform()); }
         }
 
         public static void InitializeInstance(PlayGamesClientConfiguration config)
         {
-            instance = new PlayGamesPlatform(config ?? PlayGamesClientConfiguration.DefaultConfiguration);
+            instance = new PlayGamesPlatform();
         }
 
         public static PlayGamesPlatform Activate()
         {
-            Activated = true;
             UnityEngine.Debug.Log("Play Games activated as the social platform");
             return Instance;
         }

@@ -7,26 +7,19 @@ namespace UnityEngine.Purchasing
     {
         public string id { get; private set; }
         public string storeSpecificId { get; private set; }
-        public ProductType type { get; private set; }
 
-        public ProductDefinition(string id, string storeSpecificId, ProductType type)
-        {
-            this.id = id; this.storeSpecificId = storeSpecificId; this.type = type;
-        }
+        internal ProductDefinition(string id, string storeSpecificId) { this.id = id; this.storeSpecificId = storeSpecificId; }
     }
 
     public class Product
     {
         public ProductDefinition definition { get; private set; }
-        public bool availableToPurchase { get; internal set; }
+        public bool availableToPurchase { get { return true; } }
         /// <summary>The store's receipt; null until the product is paid for.</summary>
         public string receipt { get; internal set; }
-        public string transactionID { get; internal set; }
         public bool hasReceipt { get { return !string.IsNullOrEmpty(receipt); } }
 
-        internal Product(ProductDefinition definition) { this.definition = definition; availableToPurchase = true; }
-
-        public override string ToString() { return "Product(" + definition.id + ")"; }
+        internal Product(ProductDefinition definition) { this.definition = definition; }
     }
 
     public class ProductCollection
@@ -34,8 +27,6 @@ namespace UnityEngine.Purchasing
         readonly List<Product> list;
 
         internal ProductCollection(List<Product> products) { list = products; }
-
-        public Product[] all { get { return list.ToArray(); } }
 
         /// <summary>Finds a product by its store-independent id.</summary>
         public Product WithID(string id)

@@ -1,5 +1,4 @@
 // Stand-in for the SimpleJSON library (namespace SimpleJSON): a JSON node tree read and written with System.Text.Json.
-using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
@@ -13,8 +12,7 @@ namespace SimpleJSON
     {
         public static JSONNode Parse(string aJSON)
         {
-            var options = new JsonDocumentOptions { AllowTrailingCommas = true, CommentHandling = JsonCommentHandling.Skip };
-            using (JsonDocument doc = JsonDocument.Parse(aJSON, options)) return JSONNode.From(doc.RootElement);
+            using (JsonDocument doc = JsonDocument.Parse(aJSON)) return JSONNode.From(doc.RootElement);
         }
     }
 
@@ -36,21 +34,7 @@ namespace SimpleJSON
             }
         }
 
-        public float AsFloat
-        {
-            get { float f; return float.TryParse(Value, NumberStyles.Float, CultureInfo.InvariantCulture, out f) ? f : 0f; }
-        }
-
         public static implicit operator JSONNode(string s) { return new JSONData(s); }
-
-        internal virtual void Write(Utf8JsonWriter w) { w.WriteNullValue(); }
-
-        public override string ToString()
-        {
-            var stream = new MemoryStream();
-            using (var w = new Utf8JsonWriter(stream, new JsonWriterOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping })) Write(w);
-            return Encoding.UTF8.GetString(stream.ToArray());
-        }
 
         internal static JSONNode From(JsonElement e)
         {
@@ -66,40 +50,34 @@ namespace SimpleJSON
                     return a;
                 case JsonValueKind.String: return new JSONData(e.GetString());
                 case JsonValueKind.Null: return new JSONNode();
-                default: return new JSONData(e.GetRawText(), true);
+                default: return new JSONData(e.GetRawText());
             }
         }
     }
 
-    /// <summary>A JSON object; keys keep the order they were added in, adding a key again replaces its value.</summary>
+    /// <summary>A JSON object; keys keep the order they were added in.</summary>
     public class JSONClass : JSONNode
     {
         readonly List<KeyValuePair<string, JSONNode>> items = new List<KeyValuePair<string, JSONNode>>();
 
-        public void Add(string aKey, JSONNode aItem)
-        {
-            int i = items.FindIndex(kv => kv.Key == aKey);
-            var kv2 = new KeyValuePair<string, JSONNode>(aKey, aItem ?? new JSONNode());
-            if (i >= 0) items[i] = kv2; else items.Add(kv2);
-        }
+        public void Add(string aKey, JSONNode aItem) { items.Add(new KeyValuePair<string, JSONNode>(aKey, aItem)); }
 
         public override JSONNode this[string aKey]
         {
             get { foreach (var kv in items) if (kv.Key == aKey) return kv.Value; return new JSONNode(); }
         }
 
-        public override JSONNode this[int aIndex]
+        /// <summary>The object as JSON text, each value as a string (the game adds strings).</summary>
+        public override string ToString()
         {
-            get { return aIndex >= 0 && aIndex < items.Count ? items[aIndex].Value : new JSONNode(); }
-        }
-
-        public override int Count { get { return items.Count; } }
-
-        internal override void Write(Utf8JsonWriter w)
-        {
-            w.WriteStartObject();
-            foreach (var kv in items) { w.WritePropertyName(kv.Key); kv.Value.Write(w); }
-            w.WriteEndObject();
+            var stream = new MemoryStream();
+            using (var w = new Utf8JsonWriter(stream, new JsonWriterOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping }))
+            {
+                w.WriteStartObject();
+                foreach (var kv in items) w.WriteString(kv.Key, kv.Value.Value);
+                w.WriteEndObject();
+            }
+            return Encoding.UTF8.GetString(stream.ToArray());
         }
     }
 
@@ -107,7 +85,7 @@ namespace SimpleJSON
     {
         readonly List<JSONNode> items = new List<JSONNode>();
 
-        public void Add(JSONNode aItem) { items.Add(aItem ?? new JSONNode()); }
+        public void Add(JSONNode aItem) { items.Add(aItem); }
 
         public override JSONNode this[int aIndex]
         {
@@ -115,29 +93,15 @@ namespace SimpleJSON
         }
 
         public override int Count { get { return items.Count; } }
-
-        internal override void Write(Utf8JsonWriter w)
-        {
-            w.WriteStartArray();
-            foreach (JSONNode n in items) n.Write(w);
-            w.WriteEndArray();
-        }
     }
 
-    /// <summary>A string, number or true/false; numbers and booleans keep their JSON text and are written unquoted.</summary>
+    /// <summary>A string, number or true/false, kept as its text.</summary>
     public class JSONData : JSONNode
     {
         readonly string data;
-        readonly bool raw;
 
-        public JSONData(string aData) { data = aData ?? ""; }
-        internal JSONData(string rawText, bool raw) { data = rawText; this.raw = raw; }
+        public JSONData(string aData) { data = aData; }
 
         public override string Value { get { return data; } }
-
-        internal override void Write(Utf8JsonWriter w)
-        {
-            if (raw) w.WriteRawValue(data); else w.WriteStringValue(data);
-        }
     }
 }

@@ -6,40 +6,33 @@ using UnityStandIn;
 
 namespace UnityEngine
 {
-    public class AndroidJavaObject : IDisposable
+    public class AndroidJavaObject
     {
         /// <summary>One line per startActivity, as printed ("startActivity: action=… type=… extras={k=v, …}"); cleared on reset.</summary>
         public static readonly List<string> StartedActivities = new List<string>();
 
         static AndroidJavaObject() { Hooks.OnReset += () => StartedActivities.Clear(); }
 
-        public readonly string className;
         string action, type;
-        readonly List<KeyValuePair<string, object>> extras = new List<KeyValuePair<string, object>>();
+        readonly Dictionary<string, object> extras = new Dictionary<string, object>();
         AndroidJavaObject chosen;   // the intent a chooser wraps
 
-        public AndroidJavaObject(string className, params object[] args) { this.className = className; }
+        public AndroidJavaObject(string className, params object[] args) { }
 
         public void Call(string methodName, params object[] args) { Invoke(methodName, args); }
         public T Call<T>(string methodName, params object[] args) { return (T)Invoke(methodName, args); }
-        public void CallStatic(string methodName, params object[] args) { Invoke(methodName, args); }
         public T CallStatic<T>(string methodName, params object[] args) { return (T)Invoke(methodName, args); }
 
+        // Intent's constants and UnityPlayer's currentActivity.
         public T GetStatic<T>(string fieldName)
         {
-            object v = null;
-            if (className == "android.content.Intent")
+            switch (fieldName)
             {
-                switch (fieldName)
-                {
-                    case "ACTION_SEND": v = "android.intent.action.SEND"; break;
-                    case "EXTRA_TEXT": v = "android.intent.extra.TEXT"; break;
-                    case "EXTRA_SUBJECT": v = "android.intent.extra.SUBJECT"; break;
-                }
+                case "ACTION_SEND": return (T)(object)"android.intent.action.SEND";
+                case "EXTRA_TEXT": return (T)(object)"android.intent.extra.TEXT";
+                case "EXTRA_SUBJECT": return (T)(object)"android.intent.extra.SUBJECT";
+                default: return (T)(object)new AndroidJavaObject("android.app.Activity");
             }
-            else if (className == "com.unity3d.player.UnityPlayer" && fieldName == "currentActivity")
-                v = new AndroidJavaObject("android.app.Activity");
-            return v == null ? default(T) : (T)v;
         }
 
         object Invoke(string method, object[] args)
@@ -48,10 +41,7 @@ namespace UnityEngine
             {
                 case "setAction": action = (string)args[0]; return this;
                 case "setType": type = (string)args[0]; return this;
-                case "putExtra":
-                    extras.RemoveAll(e => e.Key == (string)args[0]);
-                    extras.Add(new KeyValuePair<string, object>((string)args[0], args[1]));
-                    return this;
+                case "putExtra": extras[(string)args[0]] = args[1]; return this;
                 case "createChooser":
                     return new AndroidJavaObject("android.content.Intent") { chosen = (AndroidJavaObject)args[0], action = "android.intent.action.CHOOSER" };
                 case "startActivity":
@@ -61,12 +51,10 @@ namespace UnityEngine
                         + string.Join(", ", intent.extras.Select(e => e.Key + "=" + e.Value)).Replace("\n", "\\n") + "}";
                     StartedActivities.Add(line);
                     Console.Out.WriteLine(line);
-                    return null;
+                    break;
             }
             return null;
         }
-
-        public void Dispose() { }
     }
 
     public class AndroidJavaClass : AndroidJavaObject

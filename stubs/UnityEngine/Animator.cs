@@ -9,7 +9,7 @@ namespace UnityEngine
         readonly Dictionary<string, object> values = new Dictionary<string, object>();
         readonly HashSet<string> triggers = new HashSet<string>();
 
-        /// <summary>The parameters set so far, for the host's dump: bools, ints and floats with their values, set triggers as "trigger".</summary>
+        /// <summary>The parameters set so far, for the host's dump: bools and ints with their values, set triggers as "trigger".</summary>
         public IEnumerable<KeyValuePair<string, object>> Parameters
         {
             get { return values.Concat(triggers.Select(t => new KeyValuePair<string, object>(t, "trigger"))); }
@@ -23,9 +23,6 @@ namespace UnityEngine
 
         public void SetInteger(string name, int value) { values[name] = value; }
         public int GetInteger(string name) { return Get(name, 0); }
-
-        public void SetFloat(string name, float value) { values[name] = value; }
-        public float GetFloat(string name) { return Get(name, 0f); }
 
         T Get<T>(string name, T fallback)
         {

@@ -5,11 +5,11 @@ using UnityStandIn;
 
 namespace UnityEngine
 {
-    public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
+    public enum RuntimePlatform { OSXPlayer = 1, IPhonePlayer = 8, Android = 11 }
 
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
+    public enum NetworkReachability { NotReachable = 0, ReachableViaLocalAreaNetwork = 2 }
 
-    public enum ThreadPriority { Low = 0, BelowNormal = 1, Normal = 2, High = 4 }
+    public enum ThreadPriority { BelowNormal = 1, Normal = 2, High = 4 }
 
     public static class Application
     {
@@ -26,7 +26,7 @@ namespace UnityEngine
         public static bool isEditor { get { return false; } }
         public static string version { get { return Settings.Get("APP_VERSION", "1.0.0"); } }
         public static string productName { get { return Settings.Get("PRODUCT_NAME", "Game"); } }
-        public static string bundleIdentifier { get { return Settings.Get("BUNDLE_ID", "com.example.game"); } }
+        public static string bundleIdentifier { get { return "com.example.game"; } }
 
         public static string persistentDataPath
         {

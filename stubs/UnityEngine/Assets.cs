@@ -3,38 +3,32 @@ using System.Text;
 
 namespace UnityEngine
 {
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+    public enum TextureFormat { RGB24 = 3 }
 
     public class Texture2D : Object
     {
         public int width { get; private set; }
         public int height { get; private set; }
-        public TextureFormat format { get; private set; }
-
-        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
 
         public Texture2D(int width, int height, TextureFormat format, bool mipmap)
         {
             this.width = width;
             this.height = height;
-            this.format = format;
         }
 
-        // Reads the size from a PNG or JPEG header; other data leaves the texture as it is and returns false.
-        public bool LoadImage(byte[] data)
+        // Reads the size from a PNG or JPEG header; other data leaves the texture as it is.
+        internal void LoadImage(byte[] data)
         {
             int w, h;
             if (!ReadImageSize(data, out w, out h))
-                return false;
+                return;
             width = w;
             height = h;
-            return true;
         }
 
         static bool ReadImageSize(byte[] d, out int w, out int h)
         {
             w = h = 0;
-            if (d == null) return false;
             if (d.Length >= 24 && d[0] == 0x89 && d[1] == 'P' && d[2] == 'N' && d[3] == 'G')
             {
                 w = Big(d, 16, 4);
@@ -70,13 +64,12 @@ namespace UnityEngine
     {
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
 
         Sprite() { }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
         {
-            return new Sprite { texture = texture, rect = rect, pivot = pivot, name = "" };
+            return new Sprite { texture = texture, rect = rect };
         }
 
         /// <summary>An empty sprite with no texture (the host's blank art), named after what it shows.</summary>
@@ -90,10 +83,8 @@ namespace UnityEngine
 
     public class TextAsset : Object
     {
-        public byte[] bytes { get; private set; }
-        public string text { get { return Encoding.UTF8.GetString(bytes).TrimStart('\uFEFF'); } }
-
-        public TextAsset(string text) : this(Encoding.UTF8.GetBytes(text ?? "")) { }
+        readonly byte[] bytes;
+        public string text { get { return Encoding.UTF8.GetString(bytes); } }
 
         internal TextAsset(byte[] bytes) { this.bytes = bytes; }
     }

@@ -11,30 +11,21 @@ namespace UnityEngine.EventSystems
 
         public static EventSystem current { get { return shared ?? (shared = new EventSystem()); } }
 
-        // Hits every active object whose enabled Image holds the point in its world rectangle
+        // Hits every active object whose Image holds the point in its world rectangle
         // (centre = position, half size = sizeDelta / 2 × lossy scale); later in hierarchy order = drawn on top = first.
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
         {
             raycastResults.Clear();
             Vector2 p = eventData.position;
-            int depth = 0;
-            var hits = new List<RaycastResult>();
             foreach (GameObject go in Hooks.ActiveObjects())
             {
-                depth++;
                 Image img = go.GetComponent<Image>();
-                if (img == null || !img.enabled || !img.raycastTarget) continue;
+                if (img == null) continue;
                 RectTransform rt = img.rectTransform;
                 Vector3 c = rt.position, s = rt.lossyScale;
                 float hw = rt.sizeDelta.x / 2 * Mathf.Abs(s.x), hh = rt.sizeDelta.y / 2 * Mathf.Abs(s.y);
                 if (p.x >= c.x - hw && p.x <= c.x + hw && p.y >= c.y - hh && p.y <= c.y + hh)
-                    hits.Add(new RaycastResult { gameObject = go, depth = depth });
-            }
-            for (int i = hits.Count - 1; i >= 0; i--)
-            {
-                RaycastResult r = hits[i];
-                r.index = raycastResults.Count;
-                raycastResults.Add(r);
+                    raycastResults.Insert(0, new RaycastResult { gameObject = go });
             }
         }
     }
@@ -49,7 +40,5 @@ namespace UnityEngine.EventSystems
     public struct RaycastResult
     {
         public GameObject gameObject;
-        public int depth;
-        public float index;
     }
 }

@@ -10,10 +10,8 @@ namespace UnityEngine.Events
         readonly List<UnityAction> listeners = new List<UnityAction>();
 
         public void AddListener(UnityAction call) { listeners.Add(call); }
-        public void RemoveListener(UnityAction call) { listeners.Remove(call); }
-        public void RemoveAllListeners() { listeners.Clear(); }
 
-        // A listener added or removed while invoking takes effect from the next Invoke.
+        // A listener added while invoking takes effect from the next Invoke.
         public void Invoke()
         {
             foreach (UnityAction call in listeners.ToArray())

@@ -3,11 +3,11 @@ using UnityStandIn;
 
 namespace UnityEngine
 {
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+    public enum TextAnchor { UpperLeft }
 
     public class GUIStyleState
     {
-        public Color textColor = new Color(0f, 0f, 0f, 1f);
+        public Color textColor;
     }
 
     public class GUIStyle

@@ -46,22 +46,22 @@ namespace UnityEngine
         public static void SetFloat(string key, float value) { Remove(key); Data.floats[key] = value; Save(); }
         public static void SetString(string key, string value) { Remove(key); Data.strings[key] = value ?? ""; Save(); }
 
-        public static int GetInt(string key, int defaultValue = 0)
+        public static int GetInt(string key, int defaultValue)
         {
             int v;
             return Data.ints.TryGetValue(key, out v) ? v : defaultValue;
         }
 
-        public static float GetFloat(string key, float defaultValue = 0f)
+        public static float GetFloat(string key)
         {
             float v;
-            return Data.floats.TryGetValue(key, out v) ? v : defaultValue;
+            return Data.floats.TryGetValue(key, out v) ? v : 0f;
         }
 
-        public static string GetString(string key, string defaultValue = "")
+        public static string GetString(string key)
         {
             string v;
-            return Data.strings.TryGetValue(key, out v) ? v : defaultValue;
+            return Data.strings.TryGetValue(key, out v) ? v : "";
         }
 
         public static bool HasKey(string key)
@@ -69,15 +69,13 @@ namespace UnityEngine
             return Data.ints.ContainsKey(key) || Data.floats.ContainsKey(key) || Data.strings.ContainsKey(key);
         }
 
-        public static void DeleteKey(string key) { Remove(key); Save(); }
-
         public static void DeleteAll()
         {
             store = new Store();
             Save();
         }
 
-        public static void Save()
+        static void Save()
         {
             File.WriteAllText(FilePath, JsonSerializer.Serialize(Data, options));
         }

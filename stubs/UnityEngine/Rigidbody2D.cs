@@ -1,4 +1,4 @@
-// Stand-in for Unity's Rigidbody2D (UnityEngine): no physics; it keeps its settings and the forces added.
+// Stand-in for Unity's Rigidbody2D (UnityEngine): no physics; it keeps its settings and ignores forces.
 namespace UnityEngine
 {
     public class Rigidbody2D : Component
@@ -6,9 +6,6 @@ namespace UnityEngine
         public float gravityScale = 1f;
         public bool isKinematic;
 
-        /// <summary>The sum of the forces added so far (in the body's own axes).</summary>
-        public Vector2 force;
-
-        public void AddRelativeForce(Vector2 relativeForce) { force = force + relativeForce; }
+        public void AddRelativeForce(Vector2 relativeForce) { }
     }
 }

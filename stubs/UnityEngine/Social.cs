@@ -12,24 +12,29 @@ namespace UnityEngine
         /// <summary>Every report made through Social, e.g. "progress &lt;id&gt; 100" or "score &lt;board&gt; 42", for tests; cleared on reset.</summary>
         public static readonly List<string> Reported = new List<string>();
 
-        public static ISocialPlatform Active { get; set; } = new Local();
+        static LocalUser user = new LocalUser();
 
-        static Social() { Hooks.OnReset += () => { Reported.Clear(); Active = new Local(); }; }
+        static Social() { Hooks.OnReset += () => { Reported.Clear(); user = new LocalUser(); }; }
 
-        public static ILocalUser localUser { get { return Active.localUser; } }
+        public static ILocalUser localUser { get { return user; } }
 
-        public static void ShowAchievementsUI() { Active.ShowAchievementsUI(); }
+        public static void ShowAchievementsUI() { Console.Out.WriteLine("Social: achievements UI"); }
 
         public static void ReportProgress(string achievementID, double progress, Action<bool> callback)
         {
-            Reported.Add("progress " + achievementID + " " + progress.ToString(CultureInfo.InvariantCulture));
-            Active.ReportProgress(achievementID, progress, callback);
+            Report("progress " + achievementID + " " + progress.ToString(CultureInfo.InvariantCulture), callback);
         }
 
         public static void ReportScore(long score, string board, Action<bool> callback)
         {
-            Reported.Add("score " + board + " " + score);
-            Active.ReportScore(score, board, callback);
+            Report("score " + board + " " + score, callback);
+        }
+
+        static void Report(string line, Action<bool> callback)
+        {
+            Reported.Add(line);
+            Console.Out.WriteLine("Social: " + line);
+            callback(true);
         }
     }
 }
@@ -42,39 +47,16 @@ namespace UnityEngine.SocialPlatforms
         void Authenticate(Action<bool> callback);
     }
 
-    public interface ISocialPlatform
-    {
-        ILocalUser localUser { get; }
-        void ShowAchievementsUI();
-        void ReportProgress(string achievementID, double progress, Action<bool> callback);
-        void ReportScore(long score, string board, Action<bool> callback);
-    }
-
-    // The default platform: signing in always succeeds; UI and reports are printed.
-    public class Local : ISocialPlatform, ILocalUser
+    // Signing in always succeeds.
+    class LocalUser : ILocalUser
     {
         public bool authenticated { get; private set; }
-        public ILocalUser localUser { get { return this; } }
 
         public void Authenticate(Action<bool> callback)
         {
             authenticated = true;
             Console.Out.WriteLine("Social: signed in");
-            if (callback != null) callback(true);
-        }
-
-        public void ShowAchievementsUI() { Console.Out.WriteLine("Social: achievements UI"); }
-
-        public void ReportProgress(string achievementID, double progress, Action<bool> callback)
-        {
-            Console.Out.WriteLine("Social: progress " + achievementID + " " + progress.ToString(CultureInfo.InvariantCulture));
-            if (callback != null) callback(true);
-        }
-
-        public void ReportScore(long score, string board, Action<bool> callback)
-        {
-            Console.Out.WriteLine("Social: score " + board + " " + score);
-            if (callback != null) callback(true);
+            callback(true);
         }
     }
 }

@@ -1,4 +1,5 @@
 // Stand-in for Unity's UI components (UnityEngine.UI): Graphic, Image, Text, Button, Toggle, Slider keep their state; nothing is drawn.
+using System;
 using UnityEngine.Events;
 
 namespace UnityEngine.UI
@@ -6,7 +7,6 @@ namespace UnityEngine.UI
     public abstract class Graphic : MonoBehaviour
     {
         public Color color = Color.white;
-        public bool raycastTarget = true;
 
         public RectTransform rectTransform { get { return (RectTransform)transform; } }
 
@@ -39,9 +39,7 @@ namespace UnityEngine.UI
         public class ButtonClickedEvent : UnityEvent { }
 
         public bool interactable = true;
-        ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
-
-        public ButtonClickedEvent onClick { get { return m_OnClick; } set { m_OnClick = value; } }
+        public ButtonClickedEvent onClick { get; } = new ButtonClickedEvent();
     }
 
     public class Toggle : MonoBehaviour
@@ -51,9 +49,9 @@ namespace UnityEngine.UI
 
     public class Slider : MonoBehaviour
     {
-        public float minValue = 0f, maxValue = 1f;
         [SerializeField] float m_Value;
 
-        public float value { get { return m_Value; } set { m_Value = Mathf.Clamp(value, minValue, maxValue); } }
+        // Kept between 0 and 1 (the default minValue and maxValue).
+        public float value { get { return m_Value; } set { m_Value = Math.Clamp(value, 0f, 1f); } }
     }
 }

@@ -6,31 +6,23 @@ using UnityStandIn;
 
 namespace UnityEngine
 {
-    public class WWW : CustomYieldInstruction, IDisposable
+    public class WWW : CustomYieldInstruction
     {
-        public string url { get; private set; }
         public bool isDone { get; private set; }
         public string error { get; private set; }
-        public byte[] bytes { get; private set; }
-        public string text { get { return bytes == null ? "" : Encoding.UTF8.GetString(bytes); } }
+        public byte[] bytes { get; private set; } = new byte[0];
+        public string text { get { return Encoding.UTF8.GetString(bytes); } }
         public override bool keepWaiting { get { return !isDone; } }
-
-        bool disposed;
 
         public WWW(string url) : this(url, null, null) { }
 
-        public WWW(string url, byte[] postData) : this(url, postData, null) { }
-
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {
-            this.url = url;
-            bytes = new byte[0];
-            Hooks.NextFrame(() => Answer(postData));
+            Hooks.NextFrame(() => Answer(url, postData));
         }
 
-        void Answer(byte[] postData)
+        void Answer(string url, byte[] postData)
         {
-            if (disposed) return;
             byte[] body;
             string err;
             if (!Hooks.Online)
@@ -39,7 +31,7 @@ namespace UnityEngine
                 error = "Cannot resolve destination host";
             else
             {
-                bytes = body ?? new byte[0];
+                bytes = body;
                 error = err;
             }
             isDone = true;
@@ -51,13 +43,7 @@ namespace UnityEngine
             texture.LoadImage(bytes);
         }
 
-        // Aborts a request not yet answered: it ends at once with an error.
-        public void Dispose()
-        {
-            if (isDone) return;
-            disposed = isDone = true;
-            error = "Request aborted";
-        }
+        public void Dispose() { }
 
         public static string EscapeURL(string s)
         {

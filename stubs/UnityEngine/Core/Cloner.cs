@@ -3,7 +3,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
@@ -11,21 +10,13 @@ namespace UnityStandIn
 {
     internal static class Cloner
     {
-        static readonly Assembly stubs = typeof(Object).Assembly;
         static readonly Dictionary<Type, FieldInfo[]> fieldCache = new Dictionary<Type, FieldInfo[]>();
         static readonly HashSet<Type> engineBases = new HashSet<Type>
-            { typeof(Object), typeof(Component), typeof(Behaviour), typeof(MonoBehaviour), typeof(Transform), typeof(RectTransform), typeof(object) };
+            { typeof(Object), typeof(Component), typeof(Behaviour), typeof(MonoBehaviour), typeof(Transform), typeof(RectTransform) };
 
         internal static Object Instantiate(Object original)
         {
-            if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
-            GameObject source = original as GameObject ?? (original as Component)?.gameObject;
-            if (source == null)
-            {
-                var plain = original.ShallowCopy();
-                plain.name = original.name + "(Clone)";
-                return plain;
-            }
+            GameObject source = original as GameObject ?? ((Component)original).gameObject;
             var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
             var pairs = new List<(Component from, Component to)>();
             GameObject copy = CopyTree(source, null, map, pairs);
@@ -56,7 +47,6 @@ namespace UnityStandIn
                 try { n = (Component)Activator.CreateInstance(c.GetType(), true); }
                 finally { Component.pendingOwner = null; }
                 n.goRef = go;
-                if (c is Behaviour b) ((Behaviour)n).enabled = b.enabled;
                 go.components.Add(n);
                 map[c] = n;
                 pairs.Add((c, n));
@@ -70,7 +60,7 @@ namespace UnityStandIn
             foreach (var f in Fields(from.GetType())) f.SetValue(to, Copy(f.GetValue(from), map));
         }
 
-        // Unity's serialization rules: Objects are remapped into the copy, arrays/lists and [Serializable] classes are copied by value.
+        // Unity's serialization rules: Objects are remapped into the copy, arrays and lists are copied by value.
         static object Copy(object v, Dictionary<object, object> map)
         {
             if (v == null || v is string || v.GetType().IsValueType) return v;
@@ -82,47 +72,31 @@ namespace UnityStandIn
                 for (int i = 0; i < a.Length; i++) arr.SetValue(Copy(a.GetValue(i), map), i);
                 return arr;
             }
-            if (v is IList list)
-            {
-                var copy = (IList)Activator.CreateInstance(v.GetType());
-                foreach (var item in list) copy.Add(Copy(item, map));
-                return copy;
-            }
-            Type t = v.GetType();
-            object n = t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
-                ? Activator.CreateInstance(t, true) : RuntimeHelpers.GetUninitializedObject(t);
-            map[v] = n;
-            CopyFields(v, n, map);
-            return n;
+            // Otherwise a List<>.
+            var copy = (IList)Activator.CreateInstance(v.GetType());
+            foreach (var item in (IList)v) copy.Add(Copy(item, map));
+            return copy;
         }
 
-        // Game classes: public and [SerializeField] fields; the stand-ins' own classes: all their fields. Below the engine base classes only.
+        // Public and [SerializeField] fields, below the engine base classes.
         static FieldInfo[] Fields(Type type)
         {
             if (fieldCache.TryGetValue(type, out var cached)) return cached;
             var list = new List<FieldInfo>();
-            for (Type t = type; t != null && !engineBases.Contains(t); t = t.BaseType)
+            for (Type t = type; !engineBases.Contains(t); t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (!f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute), false) && Serializable(f.FieldType)
-                        && (t.Assembly == stubs || f.IsPublic || HasSerializeField(f)))
+                    if (!f.IsInitOnly && Serializable(f.FieldType)
+                        && (f.IsPublic || f.IsDefined(typeof(SerializeField), false)))
                         list.Add(f);
             return fieldCache[type] = list.ToArray();
-        }
-
-        static bool HasSerializeField(FieldInfo f)
-        {
-            foreach (var a in f.GetCustomAttributes(true)) if (a.GetType().Name.StartsWith("SerializeField")) return true;
-            return false;
         }
 
         static bool Serializable(Type t)
         {
             if (t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t)) return true;
-            if (typeof(Delegate).IsAssignableFrom(t)) return false;
             if (t.IsArray) return t.GetArrayRank() == 1 && Serializable(t.GetElementType());
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Serializable(t.GetGenericArguments()[0]);
-            if (t.IsValueType) return true;
-            return t.IsClass && !t.IsAbstract && t.IsDefined(typeof(SerializableAttribute), false) && !(t.Namespace ?? "").StartsWith("System");
+            return t.IsValueType;
         }
     }
 }

@@ -88,7 +88,6 @@ namespace UnityStandIn
             c.done = true;
             running.Remove(c);
         }
-        internal static void Stop(MonoBehaviour owner, IEnumerator routine) { foreach (var c in running.ToArray()) if (ReferenceEquals(c.owner, owner) && c.routine == routine) Stop(c); }
         internal static void StopAll(MonoBehaviour owner) { foreach (var c in running.ToArray()) if (ReferenceEquals(c.owner, owner)) Stop(c); }
 
         // The frame's resume step, after Update: every wait except WaitForEndOfFrame.
@@ -97,21 +96,16 @@ namespace UnityStandIn
             foreach (var c in running.ToArray())
             {
                 if (c.done) continue;
-                if (c.owner is null || c.owner.destroyed) { Stop(c); continue; }
+                if (c.owner.destroyed) { Stop(c); continue; }
                 if (c.yieldFrame >= Time.frameCount || c.wait is WaitForEndOfFrame) continue;
-                bool ready;
-                try
+                bool ready = c.wait switch
                 {
-                    ready = c.wait switch
-                    {
-                        WaitForSeconds _ => Time.now >= c.until - 1e-6,
-                        Coroutine k => k.done,
-                        CustomYieldInstruction y => !y.keepWaiting,
-                        AsyncOperation op => op.isDone,
-                        _ => true,
-                    };
-                }
-                catch (Exception e) { Hooks.LogException(e); Finish(c); continue; }
+                    WaitForSeconds _ => Time.now >= c.until - 1e-6,
+                    Coroutine k => k.done,
+                    CustomYieldInstruction y => !y.keepWaiting,
+                    AsyncOperation op => op.isDone,
+                    _ => true,
+                };
                 if (ready) Step(c);
             }
         }

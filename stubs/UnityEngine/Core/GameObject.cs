@@ -1,7 +1,6 @@
 // Stand-in for Unity's GameObject (UnityEngine): components, activation (Awake on first activation), lookups by name and tag.
 using System;
 using System.Collections.Generic;
-using UnityEngine.SceneManagement;
 using UnityStandIn;
 
 namespace UnityEngine
@@ -13,7 +12,6 @@ namespace UnityEngine
         internal SceneData sceneData;   // meaningful on root objects
         readonly RectTransform rect;
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name)
         {
             this.name = name;
@@ -28,7 +26,6 @@ namespace UnityEngine
         public string tag { get; set; } = "Untagged";
         public bool activeSelf => activeRaw;
         public bool activeInHierarchy => !destroyed && activeRaw && (rect.parentT == null || rect.parentT.goRef.activeInHierarchy);
-        public Scene scene => new Scene(rect.root.goRef.sceneData);
 
         public void SetActive(bool value)
         {
@@ -43,7 +40,7 @@ namespace UnityEngine
             return default;
         }
         public Component GetComponent(Type type) => components.Find(type.IsInstanceOfType);
-        public Component GetComponent(string type) => components.Find(c => c.GetType().Name == type || c.GetType().FullName == type);
+        public Component GetComponent(string type) => components.Find(c => c.GetType().Name == type);
 
         // Self first, then children depth-first; only objects active in hierarchy.
         public T GetComponentInChildren<T>()
@@ -72,18 +69,10 @@ namespace UnityEngine
             return c;
         }
 
-        // An active object of the loaded scenes (DontDestroyOnLoad ones too) by name, or by a path "a/b/c".
+        // An active object of the loaded scenes (DontDestroyOnLoad ones too) by name.
         public static GameObject Find(string name)
         {
-            string[] parts = name.Split('/');
-            bool rooted = name.StartsWith("/");
-            foreach (var go in Hooks.ActiveObjects())
-            {
-                Transform t = go.transform;
-                int i = parts.Length - 1;
-                while (i >= 0 && t != null && parts[i] != "" && t.name == parts[i]) { t = t.parent; i--; }
-                if (i < 0 || (parts[i] == "" && i == 0 && rooted && t == null)) return go;
-            }
+            foreach (var go in Hooks.ActiveObjects()) if (go.name == name) return go;
             return null;
         }
 

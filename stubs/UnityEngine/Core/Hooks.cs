@@ -29,7 +29,7 @@ namespace UnityStandIn
 
         static void Collect(GameObject go, List<GameObject> list)
         {
-            if (!go.activeSelf || go.destroyed) return;
+            if (!go.activeSelf) return;
             list.Add(go);
             foreach (var child in go.transform.children.ToArray()) Collect(child.gameObject, list);
         }
@@ -51,7 +51,7 @@ namespace UnityStandIn
             foreach (var a in run) Safe(a);
         }
 
-        internal static void Safe(Action a) { try { a(); } catch (Exception e) { LogException(e); } }
+        static void Safe(Action a) { try { a(); } catch (Exception e) { LogException(e); } }
 
         internal static void Reset()
         {

@@ -11,8 +11,6 @@ namespace UnityStandIn
         static readonly Dictionary<(Type, string), MethodInfo> cache = new Dictionary<(Type, string), MethodInfo>();
         const BindingFlags Flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
-        internal static bool Has(MonoBehaviour mb, string message) => Find(mb.GetType(), message) != null;
-
         // Calls the message if the script defines it; an exception is printed and swallowed, as Unity logs it.
         internal static void Send(MonoBehaviour mb, string message, params object[] args)
         {

@@ -28,31 +28,25 @@ namespace UnityEngine
         public override int GetHashCode() => RuntimeHelpers.GetHashCode(this);
         public override string ToString() => destroyed ? "null" : name + " (" + GetType().FullName + ")";
 
-        internal Object ShallowCopy() => (Object)MemberwiseClone();
-
         // At the end of the frame, or after t seconds of game time.
         public static void Destroy(Object obj, float t = 0) => World.Destroy(obj, t);
-        public static void DestroyImmediate(Object obj) => World.DestroyNow(obj);
 
         public static void DontDestroyOnLoad(Object target)
         {
-            GameObject go = target as GameObject ?? (target as Component)?.gameObject;
-            if (go != null) go.transform.root.gameObject.sceneData = SceneLoader.dontDestroy;
+            GameObject go = target as GameObject ?? ((Component)target).gameObject;
+            go.transform.root.gameObject.sceneData = SceneLoader.dontDestroy;
         }
 
         public static Object Instantiate(Object original) => Cloner.Instantiate(original);
         public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Instantiate(original);
 
-        // The first component (or GameObject) of that type on an active object, in hierarchy order.
+        // The first component of that type on an active object, in hierarchy order.
         public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
         public static Object FindObjectOfType(Type type)
         {
             foreach (var go in Hooks.ActiveObjects())
-            {
-                if (type.IsInstanceOfType(go)) return go;
                 foreach (var c in go.components)
-                    if (type.IsInstanceOfType(c) && !c.destroyed) return c;
-            }
+                    if (type.IsInstanceOfType(c)) return c;
             return null;
         }
     }

@@ -23,13 +23,13 @@ namespace UnityStandIn
             Input.BeginFrame();
             var scripts = Scripts();
             foreach (var mb in scripts)
-                if (Live(mb) && mb.awoken && !mb.started && mb.enabled) { mb.started = true; Messages.Send(mb, "Start"); }
+                if (Live(mb) && mb.awoken && !mb.started) { mb.started = true; Messages.Send(mb, "Start"); }
             foreach (var mb in scripts)
-                if (Live(mb) && mb.started && mb.enabled) Messages.Send(mb, "Update");
+                if (Live(mb) && mb.started) Messages.Send(mb, "Update");
             Hooks.RaiseFrame();
             Coroutines.Resume();
             foreach (var mb in Scripts())
-                if (Live(mb) && mb.started && mb.enabled) Messages.Send(mb, "OnGUI");
+                if (Live(mb) && mb.started) Messages.Send(mb, "OnGUI");
             Coroutines.EndOfFrame();
             World.EndOfFrame();
             SceneLoader.EndOfFrame();

@@ -11,7 +11,6 @@ namespace UnityEngine
         public bool isDone { get; internal set; }
         public float progress { get; internal set; }
         public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
     }
 }
 
@@ -24,13 +23,6 @@ namespace UnityEngine.SceneManagement
         internal readonly UnityStandIn.SceneData data;
         internal Scene(UnityStandIn.SceneData data) { this.data = data; }
         public string name => data?.name;
-        public int buildIndex => data?.buildIndex ?? -1;
-        public bool isLoaded => data != null && data.loaded;
-        public bool IsValid() => data != null;
-        public static bool operator ==(Scene a, Scene b) => a.data == b.data;
-        public static bool operator !=(Scene a, Scene b) => a.data != b.data;
-        public override bool Equals(object o) => o is Scene s && s.data == data;
-        public override int GetHashCode() => data?.GetHashCode() ?? 0;
     }
 
     public static class SceneManager
@@ -38,20 +30,14 @@ namespace UnityEngine.SceneManagement
         public static Scene GetActiveScene() => new Scene(UnityStandIn.SceneLoader.active);
 
         // Happens at the end of the frame.
-        public static void LoadScene(int sceneBuildIndex) => LoadScene(sceneBuildIndex, LoadSceneMode.Single);
-        public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) => UnityStandIn.SceneLoader.Request(sceneBuildIndex, mode, null);
-        public static void LoadScene(string sceneName, LoadSceneMode mode) => UnityStandIn.SceneLoader.Request(UnityStandIn.SceneLoader.IndexOf(sceneName), mode, null);
+        public static void LoadScene(int sceneBuildIndex) => UnityStandIn.SceneLoader.Request(sceneBuildIndex, LoadSceneMode.Single, null);
 
         // progress reaches 0.9 on the next frame; the scene loads once allowSceneActivation is true.
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single) =>
             UnityStandIn.SceneLoader.Request(sceneBuildIndex, mode, new AsyncOperation());
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) =>
-            LoadSceneAsync(UnityStandIn.SceneLoader.IndexOf(sceneName), mode);
 
         // Destroys the scene's root objects now.
-        public static bool UnloadScene(string sceneName) => UnityStandIn.SceneLoader.Unload(s => s.name == sceneName);
-        public static bool UnloadScene(int sceneBuildIndex) => UnityStandIn.SceneLoader.Unload(s => s.buildIndex == sceneBuildIndex);
+        public static bool UnloadScene(string sceneName) => UnityStandIn.SceneLoader.Unload(sceneName);
     }
 }
 
@@ -60,8 +46,6 @@ namespace UnityStandIn
     internal sealed class SceneData
     {
         internal string name;
-        internal int buildIndex;
-        internal bool loaded;
     }
 
     internal static class SceneLoader
@@ -69,7 +53,7 @@ namespace UnityStandIn
         static readonly Dictionary<int, (string name, Action build)> registry = new Dictionary<int, (string, Action)>();
         static readonly List<SceneData> loaded = new List<SceneData>();
         static readonly List<(int index, LoadSceneMode mode, AsyncOperation op, int frame)> pending = new List<(int, LoadSceneMode, AsyncOperation, int)>();
-        internal static readonly SceneData dontDestroy = new SceneData { name = "DontDestroyOnLoad", buildIndex = -1, loaded = true };
+        internal static readonly SceneData dontDestroy = new SceneData { name = "DontDestroyOnLoad" };
         internal static SceneData active, building;
 
         // The scene new root objects belong to: the one being built, else the active one.
@@ -77,19 +61,8 @@ namespace UnityStandIn
 
         internal static void Register(int index, string name, Action build) { registry[index] = (name, build); }
 
-        internal static int IndexOf(string name)
-        {
-            foreach (var kv in registry) if (kv.Value.name == name) return kv.Key;
-            return -1;
-        }
-
         internal static AsyncOperation Request(int index, LoadSceneMode mode, AsyncOperation op)
         {
-            if (!registry.ContainsKey(index))
-            {
-                Console.Error.WriteLine("Scene with build index " + index + " couldn't be loaded because it has not been added to the build settings");
-                return null;
-            }
             pending.Add((index, mode, op, Time.frameCount));
             return op;
         }
@@ -97,15 +70,14 @@ namespace UnityStandIn
         // Builds the scene now; Awake runs after the builder for everything it made.
         internal static void Load(int index, LoadSceneMode mode)
         {
-            if (!registry.TryGetValue(index, out var reg)) { Request(index, mode, null); return; }
+            var reg = registry[index];
             if (mode == LoadSceneMode.Single)
             {
                 foreach (var root in World.roots.ToArray())
                     if (root.sceneData != dontDestroy) World.DestroyNow(root);
-                foreach (var s in loaded) s.loaded = false;
                 loaded.Clear();
             }
-            var scene = new SceneData { name = reg.name, buildIndex = index, loaded = true };
+            var scene = new SceneData { name = reg.name };
             loaded.Add(scene);
             if (mode == LoadSceneMode.Single || active == null) active = scene;
             var outer = building;
@@ -134,13 +106,12 @@ namespace UnityStandIn
             }
         }
 
-        internal static bool Unload(Predicate<SceneData> match)
+        internal static bool Unload(string name)
         {
-            var scene = loaded.Find(match);
+            var scene = loaded.Find(s => s.name == name);
             if (scene == null) return false;
             foreach (var root in World.roots.ToArray())
                 if (root.sceneData == scene) World.DestroyNow(root);
-            scene.loaded = false;
             loaded.Remove(scene);
             if (active == scene) active = loaded.Count > 0 ? loaded[loaded.Count - 1] : null;
             return true;

@@ -11,7 +11,6 @@ namespace UnityEngine
         static int frames;
 
         public static float deltaTime => delta;
-        public static float unscaledDeltaTime => Step;
         public static float time => (float)now;
         public static float realtimeSinceStartup => (float)real;
         public static int frameCount => frames;
@@ -26,15 +25,13 @@ namespace UnityEngine
         static readonly HashSet<KeyCode> down = new HashSet<KeyCode>(), queuedKeys = new HashSet<KeyCode>();
         // Mouse events wait in a queue; one is applied per frame (kind 0 down, 1 move, 2 up).
         static readonly Queue<(int kind, Vector2 pos)> mouseQueue = new Queue<(int, Vector2)>();
-        static bool held, pressed, released;
+        static bool pressed, released;
         static Vector3 mouse;
 
         public static Vector3 mousePosition => mouse;
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
-        public static bool GetKey(KeyCode key) => down.Contains(key);
         public static bool GetMouseButtonDown(int button) => button == 0 && pressed;
         public static bool GetMouseButtonUp(int button) => button == 0 && released;
-        public static bool GetMouseButton(int button) => button == 0 && held;
 
         internal static void QueueKey(KeyCode key) { queuedKeys.Add(key); }
         internal static void QueueMouse(int kind, Vector2 pos) { mouseQueue.Enqueue((kind, pos)); }
@@ -45,11 +42,11 @@ namespace UnityEngine
             if (mouseQueue.Count == 0) return;
             var (kind, pos) = mouseQueue.Dequeue();
             mouse = new Vector3(pos.x, pos.y, 0);
-            if (kind == 0) { pressed = true; held = true; }
-            else if (kind == 2) { released = true; held = false; }
+            if (kind == 0) pressed = true;
+            else if (kind == 2) released = true;
         }
 
         internal static void EndFrame() { down.Clear(); pressed = released = false; }
-        internal static void Reset() { EndFrame(); queuedKeys.Clear(); mouseQueue.Clear(); held = false; mouse = Vector3.zero; }
+        internal static void Reset() { EndFrame(); queuedKeys.Clear(); mouseQueue.Clear(); mouse = Vector3.zero; }
     }
 }

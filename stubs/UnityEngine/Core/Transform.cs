@@ -1,5 +1,4 @@
 // Stand-in for Unity's Transform and RectTransform (UnityEngine): hierarchy, position and scale (no rotation in the maths).
-using System;
 using System.Collections.Generic;
 using UnityStandIn;
 
@@ -15,7 +14,6 @@ namespace UnityEngine
         public Vector3 localPosition { get; set; }
         public Vector3 localScale { get; set; } = Vector3.one;
         public Vector3 localEulerAngles { get; set; }
-        public Quaternion localRotation { get => Quaternion.Euler(localEulerAngles); set => localEulerAngles = value.eulerAngles; }
         public Vector3 lossyScale => parentT == null ? localScale : Vector3.Scale(parentT.lossyScale, localScale);
 
         // World position: parent position + parent lossy scale × local position.
@@ -25,7 +23,7 @@ namespace UnityEngine
             set => localPosition = parentT == null ? value : Divide(value - parentT.position, parentT.lossyScale, Vector3.zero);
         }
 
-        public Transform parent { get => parentT; set => SetParent(value, true); }
+        public Transform parent => parentT;
         public Transform root { get { var t = this; while (t.parentT != null) t = t.parentT; return t; } }
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
@@ -43,34 +41,18 @@ namespace UnityEngine
         }
         public Transform FindChild(string n) => Find(n);
 
-        public void SetParent(Transform p) => SetParent(p, true);
-
-        // worldPositionStays keeps the world position and world scale.
-        public void SetParent(Transform p, bool worldPositionStays)
+        // Keeps the world position and world scale.
+        public void SetParent(Transform p)
         {
-            if (p is null || p.destroyed) p = null;
             if (p == parentT) return;
-            for (var t = p; t != null; t = t.parentT)
-                if (t == this) { Console.Error.WriteLine("SetParent: a transform cannot become a child of itself or its children."); return; }
             Vector3 wp = position, ws = lossyScale;
             SceneData scene = root.goRef.sceneData;
             if (parentT != null) parentT.children.Remove(this); else World.roots.Remove(goRef);
             parentT = p;
             if (p != null) p.children.Add(this); else { World.roots.Add(goRef); goRef.sceneData = scene; }
-            if (worldPositionStays)
-            {
-                position = wp;
-                localScale = p == null ? ws : Divide(ws, p.lossyScale, localScale);
-            }
+            position = wp;
+            localScale = p == null ? ws : Divide(ws, p.lossyScale, localScale);
             World.AwakeTree(goRef);
-        }
-
-        public int GetSiblingIndex() => parentT == null ? World.roots.IndexOf(goRef) : parentT.children.IndexOf(this);
-        public void SetSiblingIndex(int index)
-        {
-            if (parentT == null) return;
-            parentT.children.Remove(this);
-            parentT.children.Insert(Math.Clamp(index, 0, parentT.children.Count), this);
         }
 
         internal virtual void CopyFrom(Transform o) { localPosition = o.localPosition; localScale = o.localScale; localEulerAngles = o.localEulerAngles; }

@@ -1,5 +1,4 @@
 // Stand-in for Unity's object lifetime (no public counterpart): root objects, Awake on activation, deferred and timed Destroy.
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Object = UnityEngine.Object;
@@ -62,12 +61,10 @@ namespace UnityStandIn
                 if (p != null) p.children.Remove(go.transform); else roots.Remove(go);
                 foreach (var g in all) Kill(g);
             }
-            else if (obj is Transform)
-                Console.Error.WriteLine("Destroying the transform component is not permitted. Destroy the GameObject instead.");
             else if (obj is Component c)
             {
                 if (c is MonoBehaviour mb && mb.awoken) Messages.Send(mb, "OnDestroy");
-                c.gameObject?.components.Remove(c);
+                c.gameObject.components.Remove(c);
                 c.destroyed = true;
                 if (c is MonoBehaviour m) Coroutines.StopAll(m);
             }
