@@ -173,10 +173,7 @@ namespace Host
 
             ui.objWindowJewelShop = Ui.Window("window_jewelshop", windows);
             foreach (string item in Scenes.IapItems)
-            {
-                GameObject b = Ui.Child(ui.objWindowJewelShop.transform, item + ":Button");
-                Ui.OnClick(b, () => ui.BuyJewels(b));
-            }
+                Ui.OnClick(Ui.Child(ui.objWindowJewelShop.transform, item + ":Button"), ui.BuyJewels);
             Ui.OnClick(Ui.Child(ui.objWindowJewelShop.transform, "bnt_close:Button"), ui.WindowClose);
 
             ui.objWindowMETestResult = Ui.Window("window_metest", windows, "txtMETestCount:Text", "txtMEWinCount:Text", "txtMEPercent:Text");
@@ -202,10 +199,7 @@ namespace Host
         static void GameButtons(GamePlay gp, GameObject window, params string[] names)
         {
             foreach (string name in names)
-            {
-                GameObject b = Ui.Child(window.transform, name + ":Button");
-                Ui.OnClick(b, () => gp.Clicked(b));
-            }
+                Ui.OnClick(Ui.Child(window.transform, name + ":Button"), gp.Clicked);
         }
 
         static GameObject Square(string name, Transform parent, params Type[] components)

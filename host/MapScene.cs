@@ -62,8 +62,7 @@ namespace Host
             sc.heartIcon = Ui.At(Ui.Child(top, "heart:Image"), -350, 0);
             sc.heartCountObj = Ui.Child(sc.heartIcon.transform, "txtHeartCount:Text").GetComponent<Text>();
             sc.heartTimeObj = Ui.Child(sc.heartIcon.transform, "txtHeartTime:Text").GetComponent<Text>();
-            GameObject plus = Ui.Child(sc.heartIcon.transform, "heart_bnt_plus:Button");
-            Ui.OnClick(plus, () => sc.OnMenuClicked(plus));
+            Ui.OnClick(Ui.Child(sc.heartIcon.transform, "heart_bnt_plus:Button"), sc.OnMenuClicked);
             GameObject jewel = Ui.At(Ui.Child(top, "jewel:Image"), 300, 0);
             sc.txtJewels = Ui.Child(jewel.transform, "txtJewels:Text").GetComponent<Text>();
             sc.objPurchsePutton = Ui.Child(jewel.transform, "bnt_jewel_plus:Button");
@@ -71,8 +70,7 @@ namespace Host
             sc.Mission_stageselect = Ui.Child(top, "Mission_stageselect");
 
             Transform bottom = Ui.At(Ui.Child(canvas, "bottom"), 0, -860).transform;
-            GameObject gocurrent = Ui.At(Ui.Child(bottom, "gocurrent:Button"), -400, 0);
-            Ui.OnClick(gocurrent, () => sc.OnMenuClicked(gocurrent));
+            Ui.OnClick(Ui.At(Ui.Child(bottom, "gocurrent:Button"), -400, 0), sc.OnMenuClicked);
             sc.bntStarterPack = Ui.At(Ui.Child(bottom, "bnt_starterpack:Button"), -250, 0);
             Ui.OnClick(sc.bntStarterPack, () => sc.WindowOpen(sc.objWindowStarterPack));
             sc.bntFBInvite = Ui.At(Ui.Child(bottom, "bnt_fbinvite:Button"), -100, 0);
@@ -95,37 +93,28 @@ namespace Host
             sc.play_stars = new GameObject[3];
             for (int k = 0; k < 3; k++)
                 sc.play_stars[k] = Ui.Child(sc.objWindowPlay.transform, "play_stars/star" + (k + 1) + ":Image,off");
-            MenuButton(sc, sc.objWindowPlay, "play_bnt_play");
+            Ui.OnClick(Ui.Go(sc.objWindowPlay.transform, "play_bnt_play"), sc.OnMenuClicked);
             Scenes.CloseButton(sc.objWindowPlay);
 
             sc.objWindowEnd = Ui.Window("window_end", windows, "txt_message:Text", "exit_bnt_exit:Button");
-            MenuButton(sc, sc.objWindowEnd, "exit_bnt_exit");
+            Ui.OnClick(Ui.Go(sc.objWindowEnd.transform, "exit_bnt_exit"), sc.OnMenuClicked);
             Scenes.CloseButton(sc.objWindowEnd, "bnt_cancel");
 
             sc.objWindowChargeHeart = Ui.Window("window_heart", windows, "heart_1:Button", "heart_5:Button");
             foreach (string h in new[] { "heart_1", "heart_5" })
-            {
-                GameObject b = Ui.Go(sc.objWindowChargeHeart.transform, h);
-                Ui.OnClick(b, () => sc.BuyHearts(b));
-            }
+                Ui.OnClick(Ui.Go(sc.objWindowChargeHeart.transform, h), sc.BuyHearts);
             Scenes.CloseButton(sc.objWindowChargeHeart);
 
             sc.objWindowJewelShop = Ui.Window("window_jewelshop", windows);
             foreach (string item in Scenes.IapItems)
-            {
-                GameObject b = Ui.Child(sc.objWindowJewelShop.transform, item + ":Button");
-                Ui.OnClick(b, () => sc.BuyItem(b));
-            }
+                Ui.OnClick(Ui.Child(sc.objWindowJewelShop.transform, item + ":Button"), sc.BuyItem);
             Scenes.CloseButton(sc.objWindowJewelShop);
 
             sc.objWindowLoading = Ui.Window("window_loading", windows, "txt_loading:Text");
 
             sc.objWindowMoregames = Ui.Window("window_moregames", windows, "links");
             foreach (string game in MoreGames)
-            {
-                GameObject b = Ui.Child(sc.objWindowMoregames.transform, "links/" + game + ":Button");
-                Ui.OnClick(b, () => share.ConnectMoreGame(b));
-            }
+                Ui.OnClick(Ui.Child(sc.objWindowMoregames.transform, "links/" + game + ":Button"), share.ConnectMoreGame);
             Scenes.CloseButton(sc.objWindowMoregames);
 
             sc.objWindowInvite = Ui.Window("window_invite", windows, "toggleSelectAll:Toggle", "scroll/contents", "bnt_invite:Button");
@@ -138,8 +127,7 @@ namespace Host
             Scenes.CloseButton(sc.objWindowRateus);
 
             sc.objWindowStarterPack = Ui.Window("window_starterpack", windows, "start_pack:Button");
-            GameObject starter = Ui.Go(sc.objWindowStarterPack.transform, "start_pack");
-            Ui.OnClick(starter, () => sc.BuyItem(starter));
+            Ui.OnClick(Ui.Go(sc.objWindowStarterPack.transform, "start_pack"), sc.BuyItem);
             Scenes.CloseButton(sc.objWindowStarterPack);
 
             sc.objWindowAchievements = Ui.Window("window_achievements", windows, "scrollrect/contents");
@@ -159,13 +147,6 @@ namespace Host
             Ui.OnClick(sc.objWindowSupport.transform, "bnt_leaderboard", share.ShowLeaderBoard);
             Ui.OnClick(sc.objWindowSupport.transform, "bnt_showachievements", share.ShowAchivements);
             Scenes.CloseButton(sc.objWindowSupport);
-        }
-
-        // A button wired as in the inspector: SelectController.OnMenuClicked(the button's object).
-        static void MenuButton(SelectController sc, GameObject window, string name)
-        {
-            GameObject b = Ui.Go(window.transform, name);
-            Ui.OnClick(b, () => sc.OnMenuClicked(b));
         }
 
         // The invite list's friend entry: FBFriend finds "picture" and "name" itself; its toggle is set here.

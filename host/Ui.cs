@@ -127,6 +127,12 @@ namespace Host
             go.GetComponent<Button>().onClick.AddListener(action);
         }
 
+        /// <summary>A button wired as in the inspector with its own object as the argument.</summary>
+        public static void OnClick(GameObject go, Action<GameObject> action)
+        {
+            OnClick(go, () => action(go));
+        }
+
         public static void OnClick(Transform root, string path, UnityAction action)
         {
             OnClick(Go(root, path), action);

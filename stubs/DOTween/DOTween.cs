@@ -61,9 +61,9 @@ namespace DG.Tweening
 
         internal void FireComplete()
         {
-            if (completeFired || onComplete == null) { completeFired = true; return; }
+            if (completeFired) return;
             completeFired = true;
-            try { onComplete(); } catch (Exception e) { Debug.LogException(e); }
+            try { onComplete?.Invoke(); } catch (Exception e) { Debug.LogException(e); }
         }
 
         /// <summary>One frame of an independent tween: killed silently when its target is destroyed, OnComplete at the end.</summary>

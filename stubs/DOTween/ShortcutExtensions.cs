@@ -8,6 +8,14 @@ namespace DG.Tweening
     {
         static Vector3 Lerp(Vector3 a, Vector3 b, float p) { return a + (b - a) * p; }
 
+        // The target's position, local or world.
+        static Vector3 Position(Transform target, bool local) { return local ? target.localPosition : target.position; }
+
+        static void Place(Transform target, bool local, Vector3 v)
+        {
+            if (local) target.localPosition = v; else target.position = v;
+        }
+
         // A tween of one Vector3 value of the target, from its value at the start to endValue.
         static Tweener To(Transform target, Func<Vector3> get, Action<Vector3> set, Vector3 endValue, float duration)
         {
@@ -18,13 +26,12 @@ namespace DG.Tweening
         // A tween of one axis (0 x, 1 y) of the target's position (local or world).
         static Tweener ToAxis(Transform target, bool local, int axis, float endValue, float duration)
         {
-            Func<Vector3> get = () => local ? target.localPosition : target.position;
             float from = 0;
-            return new Tweener(target, duration, () => from = axis == 0 ? get().x : get().y, p =>
+            return new Tweener(target, duration, () => from = axis == 0 ? Position(target, local).x : Position(target, local).y, p =>
             {
-                Vector3 v = get();
+                Vector3 v = Position(target, local);
                 if (axis == 0) v.x = from + (endValue - from) * p; else v.y = from + (endValue - from) * p;
-                if (local) target.localPosition = v; else target.position = v;
+                Place(target, local, v);
             });
         }
 
@@ -80,10 +87,7 @@ namespace DG.Tweening
         {
             Vector3[] points = new Vector3[path.Length + 1];
             path.CopyTo(points, 1);
-            return new Tweener(target, duration, () => points[0] = local ? target.localPosition : target.position, p =>
-            {
-                if (local) target.localPosition = PointAt(points, p); else target.position = PointAt(points, p);
-            });
+            return new Tweener(target, duration, () => points[0] = Position(target, local), p => Place(target, local, PointAt(points, p)));
         }
 
         static Vector3 PointAt(Vector3[] points, float p)

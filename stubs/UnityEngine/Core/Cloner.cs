@@ -42,12 +42,7 @@ namespace UnityStandIn
             foreach (var c in src.components)
             {
                 if (c is Transform) continue;
-                Component.pendingOwner = go;
-                Component n;
-                try { n = (Component)Activator.CreateInstance(c.GetType(), true); }
-                finally { Component.pendingOwner = null; }
-                n.goRef = go;
-                go.components.Add(n);
+                Component n = go.Attach(c.GetType());
                 map[c] = n;
                 pairs.Add((c, n));
             }

@@ -76,8 +76,7 @@ namespace UnityStandIn
         static void Finish(Coroutine c)
         {
             if (c.done) return;
-            c.done = true;
-            running.Remove(c);
+            Stop(c);
             foreach (var w in running.ToArray())
                 if (!w.done && w.wait == c) Step(w);
         }

@@ -59,13 +59,20 @@ namespace UnityEngine
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
         public Component AddComponent(Type type)
         {
+            Component c = Attach(type);
+            if (c is MonoBehaviour mb && !World.Building && activeInHierarchy) World.Awake(mb);
+            return c;
+        }
+
+        // A new component made by its constructor (AddComponent, Instantiate's copy); no Awake.
+        internal Component Attach(Type type)
+        {
             Component.pendingOwner = this;
             Component c;
             try { c = (Component)Activator.CreateInstance(type, true); }
             finally { Component.pendingOwner = null; }
             c.goRef = this;
             components.Add(c);
-            if (c is MonoBehaviour mb && World.building == 0 && activeInHierarchy) World.Awake(mb);
             return c;
         }
 

@@ -23,15 +23,8 @@ namespace UnityStandIn
         internal static IEnumerable<GameObject> ActiveObjects()
         {
             var list = new List<GameObject>();
-            foreach (var root in World.roots.ToArray()) Collect(root, list);
+            foreach (var root in World.roots) World.Collect(root, list, true);
             return list;
-        }
-
-        static void Collect(GameObject go, List<GameObject> list)
-        {
-            if (!go.activeSelf) return;
-            list.Add(go);
-            foreach (var child in go.transform.children.ToArray()) Collect(child.gameObject, list);
         }
 
         // Prints an exception the way Unity's console does, without stopping the loop.

@@ -53,10 +53,7 @@ namespace UnityStandIn
         public static bool Online { get => Hooks.Online; set => Hooks.Online = value; }
         public static bool QuitRequested => Hooks.QuitRequested;
 
-        public static void Pause(bool paused)
-        {
-            foreach (var mb in Scripts()) if (Live(mb) && mb.awoken) Messages.Send(mb, "OnApplicationPause", paused);
-        }
+        public static void Pause(bool paused) => SendAwoken("OnApplicationPause", paused);
 
         // OnApplicationQuit on every script (once; Application.Quit sends it at the end of its frame).
         public static void Quit() => SendQuit();
@@ -65,7 +62,13 @@ namespace UnityStandIn
         {
             if (quitSent) return;
             quitSent = true;
-            foreach (var mb in Scripts()) if (Live(mb) && mb.awoken) Messages.Send(mb, "OnApplicationQuit");
+            SendAwoken("OnApplicationQuit");
+        }
+
+        // The message to every live script that has had Awake.
+        static void SendAwoken(string message, params object[] args)
+        {
+            foreach (var mb in Scripts()) if (Live(mb) && mb.awoken) Messages.Send(mb, message, args);
         }
 
         // Drops every object without callbacks, clears time, input, scenes and hooks, then raises Hooks.OnReset.

@@ -82,10 +82,9 @@ namespace UnityStandIn
             if (mode == LoadSceneMode.Single || active == null) active = scene;
             var outer = building;
             building = scene;
-            World.building++;
             try { reg.build(); }
             catch (Exception e) { Hooks.LogException(e); }
-            finally { World.building--; building = outer; }
+            finally { building = outer; }
             World.AwakeAll();
         }
 

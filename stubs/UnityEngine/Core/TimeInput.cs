@@ -6,18 +6,18 @@ namespace UnityEngine
     public static class Time
     {
         internal const float Step = 1f / 60f;
-        internal static double now, real;
+        internal static double now;
         static float delta = Step, scale = 1;
         static int frames;
 
         public static float deltaTime => delta;
         public static float time => (float)now;
-        public static float realtimeSinceStartup => (float)real;
+        public static float realtimeSinceStartup => (float)(frames * (double)Step);
         public static int frameCount => frames;
         public static float timeScale { get => scale; set => scale = value < 0 ? 0 : value; }
 
-        internal static void Advance() { frames++; delta = Step * scale; now += delta; real = frames * (double)Step; }
-        internal static void Reset() { now = real = 0; frames = 0; scale = 1; delta = Step; }
+        internal static void Advance() { frames++; delta = Step * scale; now += delta; }
+        internal static void Reset() { now = 0; frames = 0; scale = 1; delta = Step; }
     }
 
     public static class Input

@@ -8,7 +8,8 @@ namespace UnityStandIn
     internal static class World
     {
         internal static readonly List<GameObject> roots = new List<GameObject>();   // every scene's roots, in creation order
-        internal static int building;   // > 0 while a scene builder runs: Awake waits until the scene is built
+        // True while a scene builder runs: Awake waits until the scene is built.
+        internal static bool Building => SceneLoader.building != null;
         static readonly List<Object> queued = new List<Object>();
         static readonly List<(Object obj, double due)> timed = new List<(Object, double)>();
 
@@ -21,7 +22,7 @@ namespace UnityStandIn
         // Runs the pending Awake calls of the subtree's active objects, in hierarchy order.
         internal static void AwakeTree(GameObject go)
         {
-            if (building > 0 || !go.activeInHierarchy) return;
+            if (Building || !go.activeInHierarchy) return;
             foreach (var c in go.components.ToArray())
                 if (c is MonoBehaviour mb && !mb.awoken && !mb.destroyed && go.activeInHierarchy) Awake(mb);
             foreach (var child in go.transform.children.ToArray()) AwakeTree(child.gameObject);
@@ -65,27 +66,30 @@ namespace UnityStandIn
             {
                 if (c is MonoBehaviour mb && mb.awoken) Messages.Send(mb, "OnDestroy");
                 c.gameObject.components.Remove(c);
-                c.destroyed = true;
-                if (c is MonoBehaviour m) Coroutines.StopAll(m);
+                Kill(c);
             }
             else obj.destroyed = true;
         }
 
-        static void Collect(GameObject go, List<GameObject> all)
+        // The subtree depth-first; with activeOnly, an object not activeSelf is left out with everything under it.
+        internal static void Collect(GameObject go, List<GameObject> list, bool activeOnly = false)
         {
-            all.Add(go);
-            foreach (var child in go.transform.children) Collect(child.gameObject, all);
+            if (activeOnly && !go.activeSelf) return;
+            list.Add(go);
+            foreach (var child in go.transform.children) Collect(child.gameObject, list, activeOnly);
         }
 
         // Marks the object and its components destroyed and stops their coroutines; no callbacks.
         static void Kill(GameObject go)
         {
             go.destroyed = true;
-            foreach (var c in go.components)
-            {
-                c.destroyed = true;
-                if (c is MonoBehaviour mb) Coroutines.StopAll(mb);
-            }
+            foreach (var c in go.components) Kill(c);
+        }
+
+        static void Kill(Component c)
+        {
+            c.destroyed = true;
+            if (c is MonoBehaviour mb) Coroutines.StopAll(mb);
         }
 
         // Player.Reset: every object is dropped without callbacks.
@@ -95,7 +99,6 @@ namespace UnityStandIn
             foreach (var r in roots) Collect(r, all);
             foreach (var g in all) Kill(g);
             roots.Clear(); queued.Clear(); timed.Clear();
-            building = 0;
         }
     }
 }
