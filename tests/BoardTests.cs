@@ -153,6 +153,22 @@ public class BoardTests : LevelTest
     }
 
     [Fact]
+    public void HolesGetNoPieceWhenTheBoardIsBuiltOrRefilled()
+    {
+        Play(4);
+        Func<IEnumerable<Square>> holes = () => Enumerable.Range(0, 64).Select(i => Sq(i / 8, i % 8)).Where(q => q.squareType == SquareType.empty);
+        Assert.Equal(8, holes().Count());
+        Assert.All(holes(), q => Assert.Null(q.GetItem()));
+        Assert.Equal(56, Pieces().Count);
+
+        Gp.AutoTest();
+        Wait(4);
+        Assert.Equal(24, Gp.LimitMoves);
+        Assert.All(holes(), q => Assert.Null(q.GetItem()));
+        Assert.Equal(56, Pieces().Count);
+    }
+
+    [Fact]
     public void TheLavaMissionIsTheNumberOfLavaPlaced()
     {
         Play(7);

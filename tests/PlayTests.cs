@@ -58,7 +58,7 @@ public class PlayTests : LevelTest
     }
 
     [Fact]
-    public void IdlePiecesGetTheHintAfterTheIdleTime()
+    public void IdlePiecesGetTheHintAfterTheIdleTimeAndFourPiecesAQuarterMove()
     {
         Play(1);
         Func<int> hinted = () => Pieces().Count(i => i.GetItemObject().anim.Parameters.Any(p => p.Key == "hint"));
@@ -66,6 +66,10 @@ public class PlayTests : LevelTest
         Assert.Equal(0, hinted());
         Wait(1);
         Assert.True(hinted() >= 3);
+
+        // The idle round picks four squares in each quarter and waits a second for each.
+        Assert.True(Until(() => Gp.timeRandomMove > Gp.timeOutRandomMove, 10));
+        Assert.Equal(Gp.timeOutRandomMove + 16, Gp.timeRandomMove);
     }
 
     [Fact]
