@@ -1,6 +1,7 @@
 // Shared set-up for the tests: a fresh game booted by the host's own scene builders, its data in a temp folder.
 using System;
 using System.IO;
+using System.Text.Json.Nodes;
 using Host;
 using UnityEngine;
 using UnityStandIn;
@@ -59,6 +60,12 @@ public abstract class GameTest : IDisposable
             Player.Frame();
         }
         return condition();
+    }
+
+    /// <summary>The server stand-in's tables and datasets as stored.</summary>
+    protected static JsonNode Db()
+    {
+        return JsonNode.Parse(File.ReadAllText(Backend.Server.DbPath));
     }
 
     protected static T Find<T>() where T : UnityEngine.Object

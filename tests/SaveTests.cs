@@ -26,7 +26,7 @@ public abstract class PlayerDataTest : GameTest
     protected static CognitoManager.StageData Stage(int score, int star) => new CognitoManager.StageData { score = score, star = star };
 
     /// <summary>The identity's dataset on the server stand-in (SyncCount, Records).</summary>
-    protected static JsonNode ServerData(string identity) => JsonNode.Parse(File.ReadAllText(Server.DbPath))["Identities"][identity]["UserInfo"];
+    protected static JsonNode ServerData(string identity) => Db()["Identities"][identity]["UserInfo"];
 
     /// <summary>Boots to the title and waits until its start-up (boot sync, version check) is over.</summary>
     protected void ToReadyTitle()

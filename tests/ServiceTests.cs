@@ -20,11 +20,6 @@ public abstract class ServiceTestBase : GameTest
         Environment.SetEnvironmentVariable("BACKEND_DB", Path.Combine(Dir, "server.json"));
     }
 
-    protected static JsonNode Db()
-    {
-        return JsonNode.Parse(File.ReadAllText(Backend.Server.DbPath));
-    }
-
     protected static JsonArray Table(string name)
     {
         return Db()["Tables"][name].AsArray();
