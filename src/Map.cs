@@ -1019,11 +1019,10 @@ public class Map : MonoBehaviour {
                 // 3개 이상 찾았을 경우
                 if (HCheckBit == Convert.ToInt32("11", 2)) {
                     // The run is extended to its end, and col jumps to the first cell that breaks
-                    // it so the run is not found again. When the run reaches the board edge col is
-                    // not moved, which can start overlapping checks further along the run.
-                    for (int j = col; j < maxCol; j++) {
+                    // it, or past the board edge, so the run is not found again.
+                    for (int j = col; j <= maxCol; j++) {
                         neighbor = GetSquare(row, j);
-                        if (square.CanMoveRemoveItem() && neighbor.CanMoveRemoveItem() && square.GetItem().itemType == neighbor.GetItem().itemType) {
+                        if (neighbor != null && square.CanMoveRemoveItem() && neighbor.CanMoveRemoveItem() && square.GetItem().itemType == neighbor.GetItem().itemType) {
                             if (neighbor.GetItem() as ItemNormal != null) {
                                 ItemNormal itemNormal = (ItemNormal)neighbor.GetItem();
                                 itemNormal.WillRemove = true;
@@ -1059,9 +1058,9 @@ public class Map : MonoBehaviour {
                 }
 
                 if (VCheckBit == Convert.ToInt32("11", 2)) {
-                    for (int j = row; j < maxRow; j++) {
+                    for (int j = row; j <= maxRow; j++) {
                         neighbor = GetSquare(j, col);
-                        if (square.CanMoveRemoveItem() && neighbor.CanMoveRemoveItem() && square.GetItem().itemType == neighbor.GetItem().itemType) {
+                        if (neighbor != null && square.CanMoveRemoveItem() && neighbor.CanMoveRemoveItem() && square.GetItem().itemType == neighbor.GetItem().itemType) {
                             // A shared piece becomes the cross centre and is where the special
                             // effect is placed.
                             if (IsIncludeItem(combines, neighbor.GetItem())) {
