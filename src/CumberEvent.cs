@@ -111,8 +111,8 @@ public class CumberEventLava : CumberEvent
 }
 
 /// <summary>
-/// Bag: never breaks; each turn every bag swaps places with a random neighbouring piece, one bag
-/// after the other.
+/// Bag: never breaks; each turn every bag swaps places with a random neighbouring piece that makes
+/// no line of three on the bag's square, one bag after the other. With no such piece it stays.
 /// </summary>
 public class CumberEventBag : CumberEvent
 {
@@ -127,7 +127,7 @@ public class CumberEventBag : CumberEvent
         {
             Square from = squares[i];
             Item bag = from.GetItem();
-            List<Square> jellies = GetJellyNeighbors(from);
+            List<Square> jellies = GetJellyNeighbors(from).FindAll(n => !MakesLine(from, n));
             if (bag == null || jellies.Count == 0)
                 continue;
 
@@ -138,5 +138,28 @@ public class CumberEventBag : CumberEvent
             GamePlay.Instance.StartCoroutine(jelly.MoveIn(from, time));
             yield return new WaitForSeconds(time);
         }
+    }
+
+    /// <summary>
+    /// Whether the jelly's piece, once on the bag's square, stands in a line of three; the jelly's
+    /// own square then holds the bag and does not count.
+    /// </summary>
+    private static bool MakesLine(Square from, Square jelly)
+    {
+        ItemType type = jelly.GetItem().itemType;
+        return Run(from, jelly, type, 0, 1) + Run(from, jelly, type, 0, -1) >= 2
+            || Run(from, jelly, type, 1, 0) + Run(from, jelly, type, -1, 0) >= 2;
+    }
+
+    private static int Run(Square from, Square jelly, ItemType type, int dRow, int dCol)
+    {
+        int count = 0;
+        Square square = Map.Instance.GetSquare(from.Row + dRow, from.Col + dCol);
+        while (square != null && square != jelly && square.CanMoveRemoveItem() && square.GetItem().itemType == type)
+        {
+            count++;
+            square = Map.Instance.GetSquare(square.Row + dRow, square.Col + dCol);
+        }
+        return count;
     }
 }

@@ -135,6 +135,19 @@ public class BoardTests : LevelTest
     }
 
     [Fact]
+    public void RunsAgainstTheRightAndTopEdgeAreFoundOnceByTheBoardScan()
+    {
+        Play(1);
+        Base();
+        Put(V, 2, 4, 2, 5, 2, 6, 2, 7, 4, 0, 5, 0, 6, 0, 7, 0);
+        int score = Score;
+        Gp.StartCoroutine(Map.Instance.CheckCombine());
+        Assert.True(Until(() => Sq(2, 7).GetItem() == null, 2));
+        Assert.True(Until(() => Sq(2, 7).GetItem() != null && Sq(7, 0).GetItem() != null, 4));
+        Assert.Equal(2 * (Gp.bonusScore4Puzzle + 4 * Gp.normalScore), Score - score);
+    }
+
+    [Fact]
     public void LevelOneBuildsItsBoardMissionBarAndBoostersFromItsFile()
     {
         Play(1);
@@ -229,6 +242,20 @@ public class BoardTests : LevelTest
         Assert.Equal(3, Pieces().Count(i => i.itemType == ItemType.bag));
         Assert.Equal(64, Pieces().Distinct().Count());
         Assert.All(Pieces(), i => Assert.Same(i, i.GetStaysquare().GetItem()));
+    }
+
+    [Fact]
+    public void ABagStaysWhenEveryNeighbourWouldCompleteALineOnItsSquare()
+    {
+        Play(8);
+        Base();
+        Item bag = Sq(2, 2).GetItem();
+        Put(V, 1, 2, 3, 2, 2, 1, 2, 3, 7, 5, 7, 6, 6, 7);
+        Swap(6, 7, "up");
+        Assert.Equal(24, Gp.LimitMoves);
+        Assert.Same(bag, Sq(2, 2).GetItem());
+        Func<int, int, int, int, bool> line = (r, c, dr, dc) => Enumerable.Range(0, 3).All(k => Sq(r + k * dr, c + k * dc)?.GetItem() is ItemNormal n && n.itemType == Sq(r, c).GetItem().itemType);
+        Assert.DoesNotContain(Pieces(), i => i is ItemNormal && (line(i.Row, i.Col, 0, 1) || line(i.Row, i.Col, 1, 0)));
     }
 
     [Fact]
