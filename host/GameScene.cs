@@ -166,7 +166,7 @@ namespace Host
                 "stars/star1:Image", "stars/star2:Image", "stars/star3:Image");
             GameButtons(gp, ui.objWindowSuccess, "success_bnt_replay", "success_bnt_next", "success_bnt_share");
 
-            ui.objWindowItemBuy = Ui.Window("window_itembuy", windows, "img_Items:Image", "txt\u0010_description:Tmp", "txt_title:Tmp",
+            ui.objWindowItemBuy = Ui.Window("window_itembuy", windows, "img_Items:Image", "txt_description:Tmp", "txt_title:Tmp",
                 "txt_jewel:Tmp", "bnt_buy:Button", "bnt_buy/price:Tmp");
             Ui.OnClick(ui.objWindowItemBuy.transform, "bnt_buy", ui.BuyItem);
             Ui.OnClick(Ui.Child(ui.objWindowItemBuy.transform, "bnt_close:Button"), ui.WindowClose);

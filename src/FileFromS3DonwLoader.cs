@@ -9,7 +9,7 @@ public class FileFromS3DonwLoader : MonoBehaviour
 
     private const string TAG = "FileFromS3Loader::";
 
-    private readonly string HostPath = "http://files.example/games/";
+    private readonly string HostPath = "https://files.example/games/";
 
     public string attProperty;
     public string baseVersion;
@@ -70,7 +70,7 @@ public class FileFromS3DonwLoader : MonoBehaviour
             }
         }
 
-        isDone = false;
+        isDone = true;
     }
 
     private IEnumerator OnGetAdnroidStreamingAssetData(string filePath, string exportLocation)

@@ -12,6 +12,7 @@ public class GameLoader : MonoBehaviour {
     readonly string keyGameCetnerLogined = "GameCetnerLogined";
 
     bool isFBLoginProcDone = false;
+    bool isFBInitDone = false;
 
     void Awake()
     {
@@ -31,7 +32,7 @@ public class GameLoader : MonoBehaviour {
     {
         InitGameCenter();
 
-        while (!FB.IsInitialized)
+        while (!FB.IsInitialized && !isFBInitDone)
         {
             yield return null;
         }
@@ -83,6 +84,7 @@ public class GameLoader : MonoBehaviour {
     //unsuccessful we simply write a log statement to the console.
     private void InitCallback()
     {
+        isFBInitDone = true;
         if (FB.IsInitialized)
         {
             FB.ActivateApp();

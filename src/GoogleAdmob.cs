@@ -88,6 +88,7 @@ public class GoogleAdmob : Singleton<GoogleAdmob>
         if (interstitial != null)
         {
             interstitial.Destroy();
+            interstitial = null;
         }
     }
 

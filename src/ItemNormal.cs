@@ -112,7 +112,7 @@ public class ItemNormal : Item
             }
 
             MissionManager.Instance.AddScore(getPoint, MissionType.score);
-            // The collect mission gets point, not point + 1, while achievements get point + 1.
+            // AddScore adds one more to a collect mission, so it counts point + 1, as achievements do.
             MissionManager.Instance.AddScore(point, ((MissionType)itemType + 1));
             Singleton<AchievementsManager>.Instance.RegisterEventAdd(itemType.ToString(), point + 1);
             yield return new WaitForSeconds(GamePlay.Instance.ItemRemoveAnimationTime);

@@ -104,13 +104,14 @@ public class ItemObject : MonoBehaviour
     }
 
     /// <summary>
-    /// Swaps the visible child: the old one is destroyed and the new one renamed "item" so Init
-    /// finds it.
+    /// Swaps the visible child: the old one is taken off and destroyed and the new one renamed
+    /// "item" so Init finds it.
     /// </summary>
     public void SetObjItem(GameObject _objitem)
     {
         if (objItem)
         {
+            objItem.transform.SetParent(null);
             GameObject.Destroy(objItem);
         }
 

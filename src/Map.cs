@@ -282,8 +282,7 @@ public class Map : MonoBehaviour {
     /// <summary>
     /// Shuffles the pieces with Fisher–Yates, then puts them back cell by cell, skipping any piece
     /// that would form three in a row with two neighbours on either side. When every remaining
-    /// piece is skipped, lsubcount wraps to 0 and the loop keeps going until something fits, so a
-    /// board where nothing fits never ends.
+    /// piece is skipped, lsubcount wraps to 0 and the first remaining piece is placed unchecked.
     /// </summary>
     public void ListShuffle(List<Square> list) {
         List<Item> subItems = new List<Item>();
@@ -1527,8 +1526,8 @@ public class Map : MonoBehaviour {
                         if (target != null) {
                             if (target == head) {
                                 // When target is head there is no piece above, so a fresh one is
-                                // generated offset upward and animated dropping into place.
-                                GenItem(target, true, 300).DropIn(target, path);
+                                // generated at the path's start above the chain and dropped into place.
+                                GenItem(target, true, path[0].y - target.Position.y).DropIn(target, path);
                             } else {
                                 target.GetItem().DropIn(head, path);
                                 // The source cell is cleared after its piece starts moving, so the

@@ -520,11 +520,11 @@ public class Square
             }
         }
 
-        // A chain that reaches the bottom without an item means a new item spawns; 300 units past
-        // this square's Position is where it starts.
+        // A chain that reaches the top row without an item means a new item spawns; 300 units past
+        // the chain's last square is where it starts.
         if(last.Row == Map.Instance.maxRow - 1)
         {
-            path.Add(Position + new Vector3(0f, 300f, -1f));
+            path.Add(last.Position + new Vector3(0f, 300f, -1f));
             path.Reverse();
             return this;
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using CodeStage.AntiCheat.ObscuredTypes;
 using UnityEngine;
 
@@ -12,7 +13,7 @@ using UnityEngine;
 public class TimeManager : Singleton<TimeManager>
 {
     /// <summary>
-    /// UTC stamp of the last pause or quit. It is written with the current culture's default
+    /// UTC stamp of the last pause, quit or resume. It is written with the current culture's default
     /// DateTime format and read back with DateTime.TryParse.
     /// </summary>
     public const string keyPauseDate = "keyAppPauseDate";
@@ -214,6 +215,8 @@ public class TimeManager : Singleton<TimeManager>
             }
 
         }
+        // The stamp is renewed so a second resume without a pause does not count the same span again.
+        PauseProcess();
         // Persists the timer and notifies listeners, resetting it if hearts are full or unlimited.
         SetLifeTimer();
     }
@@ -263,7 +266,7 @@ public class TimeManager : Singleton<TimeManager>
         }
 
         // Written with formatDate so CanDailyBonusSpin parses it with the same format.
-        ObscuredPrefs.SetString(TimeManager.keyDailyBonusTime, serverDate.ToString(formatDate));
+        ObscuredPrefs.SetString(TimeManager.keyDailyBonusTime, serverDate.ToString(formatDate, CultureInfo.InvariantCulture));
         //하루에 한번 보상을 받을 수 있다는 Noti를 설정한다.
         Singleton<SimpleNotification>.Instance.SendDailyNotification(DailyNotiTime);
     }
@@ -293,7 +296,7 @@ public class TimeManager : Singleton<TimeManager>
         }
 
         DateTime date;
-        if (DateTime.TryParseExact(strGetTime, formatDate, null, System.Globalization.DateTimeStyles.AdjustToUniversal, out date))
+        if (DateTime.TryParseExact(strGetTime, formatDate, CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AdjustToUniversal, out date))
         {
             //킷값은 2022-05-11T02:24:17.325Z 이런식으로 들어가고 서버에서 서버 시간을 받아온다 
             SelvezaLogger.Log("CanDailyBonusSpin::date = " + date.ToString(formatDate));
@@ -329,7 +332,7 @@ public class TimeManager : Singleton<TimeManager>
     {
         SelvezaLogger.Log("OnGetServerTimeAsync::dateString = " + dateString);
         if (!string.IsNullOrEmpty(dateString) &&
-            DateTime.TryParseExact(dateString, formatDate, null, System.Globalization.DateTimeStyles.AdjustToUniversal, out serverDate))
+            DateTime.TryParseExact(dateString, formatDate, CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AdjustToUniversal, out serverDate))
         {
             SelvezaLogger.Log("OnGetServerTimeAsync::serverDate = " + serverDate);
             isServerTimeSet = true;
@@ -357,7 +360,7 @@ public class TimeManager : Singleton<TimeManager>
         }
 
         DateTime date;
-        if (DateTime.TryParseExact(strGetTime, formatDate, null, System.Globalization.DateTimeStyles.AdjustToUniversal, out date))
+        if (DateTime.TryParseExact(strGetTime, formatDate, CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AdjustToUniversal, out date))
         {
             TimeSpan spanTime = serverDate - date;
             // Days truncates: 2 days 23 hours gives 2 and no penalty, while 3 days subtracts 75.

@@ -74,18 +74,23 @@ public class TitleController : MonoBehaviour
             {
                 try
                 {
-                    string strlimit = (string)item["Version"];
-                    strlimit = strlimit.Replace(".", string.Empty);
-                    // A version string with anything besides digits and dots throws
-                    // FormatException, which is logged below, and the title stays usable.
-                    int limitV = int.Parse(strlimit);
+                    string[] strlimit = ((string)item["Version"]).Split('.');
+                    string[] strlocal = Application.version.Split('.');
+                    // Versions are compared by their first differing part, so "1.2.10" is below
+                    // "1.3.0"; a missing part counts as 0. A part with anything besides digits
+                    // throws FormatException, which is logged below, and the title stays usable.
+                    int limitV = 0, currentV = 0;
+                    for (int i = 0; i < System.Math.Max(strlimit.Length, strlocal.Length); i++)
+                    {
+                        int limitPart = i < strlimit.Length ? int.Parse(strlimit[i]) : 0;
+                        int localPart = i < strlocal.Length ? int.Parse(strlocal[i]) : 0;
+                        if (limitV == currentV)
+                        {
+                            limitV = limitPart;
+                            currentV = localPart;
+                        }
+                    }
 
-                    string strlocal = Application.version.Replace(".", string.Empty);
-                    int currentV = int.Parse(strlocal);
-
-                    // Versions are compared after dropping the dots, so "1.2.10" becomes 1210 and
-                    // "1.3.0" becomes 130, which orders wrong when part lengths differ; both sides
-                    // must use the same digit count per part.
                     if (currentV < limitV)
                     {
                         WindowManager.Instance.OpenWindow(objWindowUpdate);

@@ -90,10 +90,11 @@ public class UIManager : MonoBehaviour
     //팝업이 생성되고 실행되기 직전
     public void OnWindowOpenStartCallback(GameObject obj, object arg)
     {
+        GameState preState = GamePlay.Instance.currentState;
         GamePlay.Instance.currentState = GameState.Popup;
         if (obj.Equals(objWindowToturial))
         {
-            if (GamePlay.Instance.currentState != GameState.Playing)
+            if (preState != GameState.Playing)
                 return;
 
             Transform transItems = obj.transform.FindChild("item_list");
@@ -173,7 +174,7 @@ public class UIManager : MonoBehaviour
             // Sprite index comes from the item key, so spriteItems order must match those IDs.
             itemImg.sprite = spriteItems[Singleton<CognitoManager>.Instance.GetItemSpriteID(selectItemKey)];
 
-            TextMeshProUGUI txtDesc = this.objWindowItemBuy.transform.FindChild("txt\u0010_description").GetComponent<TextMeshProUGUI>();
+            TextMeshProUGUI txtDesc = this.objWindowItemBuy.transform.FindChild("txt_description").GetComponent<TextMeshProUGUI>();
             txtDesc.text = Singleton<CognitoManager>.Instance.GetItemDescription(selectItemKey);
 
             TextMeshProUGUI txtTitle = this.objWindowItemBuy.transform.FindChild("txt_title").GetComponent<TextMeshProUGUI>();

@@ -177,6 +177,9 @@ public class WindowManager : MonoBehaviour, IWindowManager
     IEnumerator OnEventWindowClosed(Animator animator, GameObject window, object args = null)
     {
         yield return new WaitForSeconds(Time_Close);
+        // A window opened again during the wait stays open.
+        if (windows.Contains(window))
+            yield break;
         SelvezaLogger.LogWarning("OnEventWindowClosed End.." + window.name);
         if (WindowCloseEnd != null)
         {

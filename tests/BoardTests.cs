@@ -148,6 +148,25 @@ public class BoardTests : LevelTest
     }
 
     [Fact]
+    public void NewPiecesForAColumnEmptiedToTheTopStartAboveTheBoard()
+    {
+        Play(1);
+        Base();
+        Put(V, 3, 2, 4, 2, 5, 2, 6, 2, 7, 2);
+        List<Item> old = Pieces();
+        var starts = new Dictionary<Item, float>();
+        Gp.StartCoroutine(Map.Instance.CheckCombine());
+        for (int frame = 0; frame < 180; frame++)
+        {
+            UnityStandIn.Player.Frame();
+            foreach (Item item in Pieces().Except(old).Where(i => !starts.ContainsKey(i)))
+                starts[item] = item.GetItemObject().transform.localPosition.y;
+        }
+        Assert.True(starts.Count >= 5);
+        Assert.All(starts.Values, y => Assert.True(y > Sq(7, 2).Position.y));
+    }
+
+    [Fact]
     public void LevelOneBuildsItsBoardMissionBarAndBoostersFromItsFile()
     {
         Play(1);
@@ -306,7 +325,7 @@ public class BoardTests : LevelTest
         Assert.True(Gone(moved));
     }
 
-    static string Layer(Item croc) { return croc.GetItemObject().transform.FindChild("item").GetComponent<Image>().sprite.name; }
+    static string Layer(Item croc) { return croc.GetItemObject().ObjItem.GetComponent<Image>().sprite.name; }
 
     [Fact]
     public void ACrocodileLosesALayerAHitAndCountsWhenTheLastGoes()

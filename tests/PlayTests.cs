@@ -253,9 +253,14 @@ public class PlayTests : LevelTest
     public void ABoosterWithNoneLeftOpensTheBuyWindowWhichBuysWithJewels()
     {
         Play(7);
+        Cmd("call UIManager WindowOpen window_tutorial");
+        Assert.Equal("Clears every piece in the tapped row.", Text(Ui.objWindowToturial, "item_list/spoon/description"));
+        Ui.WindowClose();
+        Wait(0.5f);
         Cmd("call GamePlay ItemMode item_spoon");
         Assert.True(Until(() => Ui.objWindowItemBuy.activeSelf, 1));
         Assert.Equal("Spoon", Text(Ui.objWindowItemBuy, "txt_title"));
+        Assert.Equal("Clears every piece in the tapped row.", Text(Ui.objWindowItemBuy, "txt_description"));
         Assert.Equal("6", Text(Ui.objWindowItemBuy, "bnt_buy/price"));
         Cmd("call UIManager BuyItem");
         Assert.True(Until(() => !Ui.objWindowItemBuy.activeSelf, 1));

@@ -88,6 +88,17 @@ public class SaveTests : PlayerDataTest
     }
 
     [Fact]
+    public void BootGoesOnToTheTitleWhenFacebookFailsToInitialise()
+    {
+        Player.Reset(Dir);
+        FB.TestFailsInit = true;
+        Scenes.Register();
+        Player.Start(0);
+        Assert.True(Until(() => Scene() == "Title" && Cm.IsSyncDone));
+        Assert.False(FB.IsInitialized);
+    }
+
+    [Fact]
     public void BootWithTheUnlimitedPackOwnedGivesUnlimitedHearts()
     {
         Boot();

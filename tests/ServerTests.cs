@@ -28,6 +28,7 @@ public class ServerTests : ServiceTestBase
     {
         Assert.True(UpdateWindowAfterBoot("1.0.1"));
         Assert.False(UpdateWindowAfterBoot("1.0.0"));
+        Assert.True(UpdateWindowAfterBoot("1.1"));
         Assert.False(UpdateWindowAfterBoot("1.0.1", online: false));
         Assert.False(UpdateWindowAfterBoot("1.0.x"));
     }
@@ -118,6 +119,7 @@ public class ServerTests : ServiceTestBase
         Wait(0.2f);
         Assert.Equal("{\"v\":2}", File.ReadAllText(Path.Combine(unpacked, "level13.json")));
         Assert.Equal("2", FileFromS3DonwLoader.Instance.GetVersion());
+        Assert.True(FileFromS3DonwLoader.Instance.IsDone);
 
         Zip(Path.Combine(served, "levels_2.zip"), "level14.json", "{}");
         Cmd("call FileFromS3DonwLoader OnVersionCheck 2");
@@ -154,5 +156,15 @@ public class ServerTests : ServiceTestBase
         Assert.True(TimeManager.Instance.CanDailyBonusSpin());
         Player.Online = false;
         Assert.False(TimeManager.Instance.CanDailyBonusSpin());
+
+        // A device calendar other than the Gregorian one reads the server's stamps all the same.
+        Player.Online = true;
+        CultureInfo.CurrentCulture = new CultureInfo("ar-SA");
+        try
+        {
+            TimeManager.Instance.OnGetServerTimeAsync(DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ss.fffZ", CultureInfo.InvariantCulture));
+            Assert.True(TimeManager.Instance.CanDailyBonusSpin());
+        }
+        finally { CultureInfo.CurrentCulture = CultureInfo.InvariantCulture; }
     }
 }

@@ -95,6 +95,10 @@ public class ServiceTests : ServiceTestBase
             shown.Add(InterstitialAd.ShownCount);
         }
         Assert.Equal(new[] { 0, 0, 1, 1, 1, 1, 2 }, shown);
+        GoogleAdmob.Instance.HideInterstitial();
+        for (int call = 1; call <= 4; call++) GoogleAdmob.Instance.ShowInterstitial();
+        Wait(0.1f);
+        Assert.Equal(3, InterstitialAd.ShownCount);
 
         CloseWindows();
         Cmd("click level001");
@@ -160,6 +164,8 @@ public class ServiceTests : ServiceTestBase
         Assert.Equal(3, CognitoManager.Instance.GetHearts());
         Assert.InRange(TimeManager.Instance.GetLifeTimer(), 1398.5f, 1400);
         Assert.Equal("3", map.heartCountObj.text);
+        Player.Pause(false);
+        Assert.Equal(3, CognitoManager.Instance.GetHearts());
 
         Player.Pause(true);
         MovePauseDateBack(20000);

@@ -23,4 +23,18 @@ public class WindowTests : GameTest
         Assert.True(title.objWindowSupport.activeSelf);
         Assert.Same(title.objWindowSupport, WindowManager.Instance.GetOpenWindow());
     }
+
+    [Fact]
+    public void AWindowOpenedAgainWhileItClosesStaysOpenAndKeepsThePlayPaused()
+    {
+        ToLevel(1);
+        Cmd("call UIManager WindowOpen window_pause");
+        Wait(1);
+        UIManager.Instance.WindowClose();
+        Wait(0.1f);
+        Cmd("call UIManager WindowOpen window_pause");
+        Wait(0.5f);
+        Assert.True(UIManager.Instance.objWindowPause.activeSelf);
+        Assert.Equal(GameState.Popup, GamePlay.Instance.currentState);
+    }
 }

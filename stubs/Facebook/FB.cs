@@ -24,16 +24,19 @@ namespace Facebook.Unity
         static void Reset()
         {
             IsInitialized = false;
+            TestFailsInit = false;
             AccessToken.CurrentAccessToken = null;
             LoggedEvents.Clear(); AppRequests.Clear(); FeedShares.Clear(); AppInvites.Clear();
         }
 
         public static bool IsInitialized { get; private set; }
+        /// <summary>Test-only switch: Init calls back without initialising. Cleared on reset.</summary>
+        internal static bool TestFailsInit;
         public static bool IsLoggedIn { get { return AccessToken.CurrentAccessToken != null; } }
 
         public static void Init(InitDelegate onInitComplete = null, HideUnityDelegate onHideUnity = null)
         {
-            IsInitialized = true;
+            IsInitialized = !TestFailsInit;
             if (onInitComplete != null) onInitComplete();
         }
 
