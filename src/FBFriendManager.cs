@@ -67,6 +67,7 @@ public class FBFriend : MonoBehaviour
         else
         {
             SelvezaLogger.Log("www.error = " + www.error);
+            www.Dispose();
         }
     }
 

@@ -71,8 +71,8 @@ public class GoogleAdmob : Singleton<GoogleAdmob>
         {
 			CountInterstitial = 0;
 
-			// With no interstitial yet, it loads one and shows it as soon as it arrives.
-			if (interstitial == null)
+			// With no interstitial loaded yet, it loads one and shows it as soon as it arrives.
+			if (interstitial == null || !interstitial.IsLoaded ())
             {
 				RequestInterstitial (true);
 			}

@@ -271,14 +271,13 @@ public class ItemNormal : Item
         }
         set
         {
-            // The limit test looks at the old point, so one value above maxPointPerItem can still
-            // be stored. The label always shows the new value.
-            if (point <= GamePlay.Instance.maxPointPerItem)
+            // A value above maxPointPerItem is refused, and the label shows the stored point.
+            if (value <= GamePlay.Instance.maxPointPerItem)
             {
                 point = value;
             }
 
-            this.itemObject.SetPoint(value);
+            this.itemObject.SetPoint(point);
         }
     }
 

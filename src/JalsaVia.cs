@@ -31,23 +31,30 @@ public class JalsaVia : Singleton<JalsaVia>
     }
 
     /// <summary>
-    /// With no network the coroutine ends at once and resultData and resultError keep their earlier
-    /// values, which callers then read.
+    /// With no network the coroutine ends at once and clears resultData, so callers read no answer.
+    /// Only a call that waits for its result stores it.
     /// </summary>
     IEnumerator LambdaInvoke(string funcName, string payload, bool bWaitResult = true)
     {
         if (Application.internetReachability == NetworkReachability.NotReachable)
+        {
+            resultData = string.Empty;
             yield break;
+        }
      
         string invokeURL = ApiInvokeURL + funcName;
         var www = POST(invokeURL, payload);
         yield return www;
 
-        // The results are shared fields, so two calls at once overwrite each other; callers read
-        // them right after they yield.
-        resultError = www.error;
-        resultData = www.text;
+        // The results are shared fields, so two waited calls at once overwrite each other; callers
+        // read them right after they yield.
+        if (bWaitResult)
+        {
+            resultError = www.error;
+            resultData = www.text;
+        }
         SelvezaLogger.Log(TAG + "LambdaInvoke result = " + www.text);
+        www.Dispose();
     }
 
     public void UserTracking(string action, string jsonData, string amount = "")
@@ -64,7 +71,7 @@ public class JalsaVia : Singleton<JalsaVia>
         keyattribute.Add("IdentityId", CognitoManager.Instance.GetUserID());
         // A UTC ISO-8601 timestamp with milliseconds, used together with IdentityId as the
         // record's key.
-        keyattribute.Add("DateCreated", DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ss.fffZ"));
+        keyattribute.Add("DateCreated", DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ss.fffZ", System.Globalization.CultureInfo.InvariantCulture));
         keyattribute.Add("Version", Application.version);
         keyattribute.Add("Platform", Application.platform.ToString());
         keyattribute.Add("IdentityPoolId", CognitoManager.IdentityPoolId);

@@ -1017,8 +1017,8 @@ public class Map : MonoBehaviour {
 
                 // 3개 이상 찾았을 경우
                 if (HCheckBit == Convert.ToInt32("11", 2)) {
-                    // The run is extended to its end, and col jumps to the first cell that breaks
-                    // it, or past the board edge, so the run is not found again.
+                    // The run is extended to its end, and the scan goes on from the first cell that
+                    // breaks it, or past the board edge, so the run is not found again.
                     for (int j = col; j <= maxCol; j++) {
                         neighbor = GetSquare(row, j);
                         if (neighbor != null && square.CanMoveRemoveItem() && neighbor.CanMoveRemoveItem() && square.GetItem().itemType == neighbor.GetItem().itemType) {
@@ -1028,7 +1028,7 @@ public class Map : MonoBehaviour {
                             }
                             subCombines.Add(neighbor.GetItem());
                         } else {
-                            col = j;
+                            col = j - 1;
                             break;
                         }
                     }
@@ -1072,7 +1072,7 @@ public class Map : MonoBehaviour {
                             }
                             subCombines.Add(neighbor.GetItem());
                         } else {
-                            row = j;
+                            row = j - 1;
                             break;
                         }
                     }

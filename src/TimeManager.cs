@@ -13,8 +13,8 @@ using UnityEngine;
 public class TimeManager : Singleton<TimeManager>
 {
     /// <summary>
-    /// UTC stamp of the last pause, quit or resume. It is written with the current culture's default
-    /// DateTime format and read back with DateTime.TryParse.
+    /// UTC stamp of the last pause, quit or resume. It is written with the invariant culture's
+    /// default DateTime format and read back with DateTime.TryParse in the same culture.
     /// </summary>
     public const string keyPauseDate = "keyAppPauseDate";
 
@@ -152,7 +152,7 @@ public class TimeManager : Singleton<TimeManager>
     void PauseProcess()
     {
         // UTC on both sides, so a time zone change doesn't shift the elapsed time.
-        var now = DateTime.UtcNow.ToString();
+        var now = DateTime.UtcNow.ToString(CultureInfo.InvariantCulture);
         ObscuredPrefs.SetString(keyPauseDate, now);
     }
 
@@ -171,7 +171,7 @@ public class TimeManager : Singleton<TimeManager>
             string date = ObscuredPrefs.GetString(keyPauseDate);
             SelvezaLogger.Log("SetHeartChargeTime::date = " + date);
 
-            if (DateTime.TryParse(date, out pauseDate))
+            if (DateTime.TryParse(date, CultureInfo.InvariantCulture, DateTimeStyles.None, out pauseDate))
             {
                 SelvezaLogger.Log("SetHeartChargeTime::pauseDate = " + pauseDate);
                 SelvezaLogger.Log("SetHeartChargeTime::excuteDate = " + excuteDate);

@@ -210,6 +210,9 @@ public class WindowManager : MonoBehaviour, IWindowManager
     IEnumerator OnEventWindowOpened(Animator animator, GameObject window, object args = null)
     {
         yield return new WaitForSeconds(Time_Open);
+        // A window closed during the wait gets no open-end callback.
+        if (!windows.Contains(window))
+            yield break;
         SelvezaLogger.LogWarning("OnWindowOpened End.." + window.name);
         if (WindowOpenEnd != null)
         {
